@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace RalreLia
+{
+	/// <summary>
+	/// Empty subclass; its behaviour comes from a platform renderer matched to this type.
+	/// </summary>
+	public class CustomEntryRenderer : Entry
+	{		
+	}
+}
