@@ -73,27 +73,27 @@ namespace RalreLia.Models
         }
         /**************************************************************************/
 
-        public object ExecuteSqlStatementOnConductor(string sql)
+        public List<Conductor> ExecuteSqlStatementOnConductor(string sql)
         {
             return connection.Query<Conductor>(sql);
         }
         /**************************************************************************/
 
-        public object ExecuteSqlStatementOnSagTension(string sql)
+        public List<Sag_Tension> ExecuteSqlStatementOnSagTension(string sql)
         {
             return connection.Query<Sag_Tension>(sql);
         }
 
         /**************************************************************************/
 
-        public object ExecuteSqlStatementOnBluetoothDevice(string sql)
+        public List<BluetoothDevice> ExecuteSqlStatementOnBluetoothDevice(string sql)
         {
             return connection.Query<BluetoothDevice>(sql);
         }
 
         /**************************************************************************/
 
-        public object ExecuteSqlStatementOnSagTensionRecord(string sql)
+        public List<SagTensionRecord> ExecuteSqlStatementOnSagTensionRecord(string sql)
         {
             return connection.Query<SagTensionRecord>(sql);
         }

@@ -8,8 +8,6 @@ using Plugin.BluetoothLE;
 using Xamarin.Forms;
 using System.Diagnostics;
 using System.Reactive.Subjects;
-using RalreLia.Resx;
-using DotNetQuickStartModel;
 using System.Text.RegularExpressions;
 
 namespace RalreLia.Models
@@ -124,9 +122,9 @@ namespace RalreLia.Models
                     if ((rxChar == null || txChar == null) && Dyno != null)
                     {
                         rxChar = (await Dyno.GetKnownCharacteristics(new Guid(serviceUuid), new Guid[] { new Guid(rx_uuid) })
-                            .ToTask()).FirstOrDefault();
+                            .ToList()).FirstOrDefault();
                         txChar = (await Dyno.GetKnownCharacteristics(new Guid(serviceUuid), new Guid[] { new Guid(tx_uuid) })
-                            .ToTask()).FirstOrDefault();
+                            .ToList()).FirstOrDefault();
                         // null means "use the cached rxChar and txChar" and skips the UUID
                         // matching.
                         DataCharacteristicDiscovered(null);
@@ -315,9 +313,9 @@ namespace RalreLia.Models
                 if (Dyno != null)
                 {
                     rxChar = (await Dyno.GetKnownCharacteristics(new Guid(serviceUuid), new Guid[] { new Guid(rx_uuid) })
-                        .ToTask()).FirstOrDefault();
+                        .ToList()).FirstOrDefault();
                     txChar = (await Dyno.GetKnownCharacteristics(new Guid(serviceUuid), new Guid[] { new Guid(tx_uuid) })
-                        .ToTask()).FirstOrDefault();
+                        .ToList()).FirstOrDefault();
                     PropertyCharacteristicDiscovered(null);
                 }
             }

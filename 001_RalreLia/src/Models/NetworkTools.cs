@@ -58,13 +58,13 @@ namespace RalreLia.Models
             }
         }
 
-        public static async Task<bool> CheckInternetStrength(int timeout)
+        public static async Task<bool> CheckInternetStrength(int timeoutMilliseconds)
         {
             try
             {
                 // Any exception, including a timeout failure, yields false rather than
                 // propagating.
-                if (await CrossConnectivity.Current.IsRemoteReachable("reachability-check.example", 80, timeout))
+                if (await CrossConnectivity.Current.IsRemoteReachable("reachability-check.example", 80, timeoutMilliseconds))
                 {
 
                     return true;

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using RalreLia.Helpers;
 using RalreLia.Models;
 using Xamarin.Forms;
-using static RalreLia.Models.Constants;
-using CollectionExtension = RalreLia.Helpers.CollectionExtension;
 
 namespace RalreLia.Views
 {

@@ -7,13 +7,11 @@ using RalreLia.Models;
 using RalreLia.Helpers;
 using RalreLia.ViewModels;
 using Acr.UserDialogs;
-using RalreLia.Droid;
 using System.Linq;
 using static RalreLia.Views.DevicesPage;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using RalreLia.Design;
 using Plugin.BluetoothLE;
 using System.Linq.Expressions;
 

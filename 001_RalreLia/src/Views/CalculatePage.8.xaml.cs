@@ -11,7 +11,6 @@ using RalreLia.Helpers;
 using Plugin.Connectivity;
 using Plugin.Settings;
 using Plugin.SimpleAudioPlayer;
-using static RalreLia.Models.ServoTensioners;
 using System.Runtime.CompilerServices;
 
 namespace RalreLia.Views

@@ -36,7 +36,6 @@ namespace RalreLia.Views
         DisplayOrientation LastOrientation = DeviceDisplay.MainDisplayInfo.Orientation;
         private IDisposable disconnector;
         private bool poorConnectionDisplayed;
-        public static string AppVersion;
         public object EditSagButton { get; private set; }
 
         public CalculatePage()

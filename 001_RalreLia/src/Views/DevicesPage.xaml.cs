@@ -20,7 +20,6 @@ using System.Reactive.Disposables;
 using System.Diagnostics;
 
 using RalreLia.ViewModels;
-using RalreLia.TouchTracking;
 using System.Net.Sockets;
 
 namespace RalreLia.Views
