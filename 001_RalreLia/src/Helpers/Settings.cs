@@ -711,6 +711,49 @@ public static string API_URLSettings
         }
     }
 
+    /// <summary>
+    /// The host and port that NetworkTools.CheckInternetStrength connects to, to tell whether the
+    /// network reaches the outside.
+    /// </summary>
+    public static string ReachabilityHostSettings
+    {
+        get
+        {
+            return AppSettings.GetValueOrDefault(nameof(ReachabilityHostSettings), ReachabilityHostDefault);
+        }
+        set
+        {
+            AppSettings.AddOrUpdateValue(nameof(ReachabilityHostSettings), value);
+        }
+    }
+
+    public static int ReachabilityPortSettings
+    {
+        get
+        {
+            return AppSettings.GetValueOrDefault(nameof(ReachabilityPortSettings), ReachabilityPortDefault);
+        }
+        set
+        {
+            AppSettings.AddOrUpdateValue(nameof(ReachabilityPortSettings), value);
+        }
+    }
+
+    /// <summary>
+    /// The weather service's current-weather address; the query string is added by the caller.
+    /// </summary>
+    public static string WeatherUrlSettings
+    {
+        get
+        {
+            return AppSettings.GetValueOrDefault(nameof(WeatherUrlSettings), WeatherUrlDefault);
+        }
+        set
+        {
+            AppSettings.AddOrUpdateValue(nameof(WeatherUrlSettings), value);
+        }
+    }
+
     public static bool SignedInSettings
     {
         get
@@ -1059,6 +1102,12 @@ public static string API_URLSettings
     private static readonly string SagTensionHashByteDefault = string.Empty;
 
     private static readonly bool SignedInDefault = false;
+
+    private static readonly string ReachabilityHostDefault = "reachability-check.example";
+
+    private static readonly int ReachabilityPortDefault = 80;
+
+    private static readonly string WeatherUrlDefault = "http://api.openweathermap.org/data/2.5/weather";
 
     private static readonly bool StandardsCheckedDefault = false;
 

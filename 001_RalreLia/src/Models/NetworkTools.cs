@@ -64,7 +64,7 @@ namespace RalreLia.Models
             {
                 // Any exception, including a timeout failure, yields false rather than
                 // propagating.
-                if (await CrossConnectivity.Current.IsRemoteReachable("reachability-check.example", 80, timeoutMilliseconds))
+                if (await CrossConnectivity.Current.IsRemoteReachable(RalreLia.Helpers.Settings.ReachabilityHostSettings, RalreLia.Helpers.Settings.ReachabilityPortSettings, timeoutMilliseconds))
                 {
 
                     return true;

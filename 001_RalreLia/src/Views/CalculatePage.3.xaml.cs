@@ -368,7 +368,7 @@ namespace RalreLia.Views
 
             // InvariantCulture keeps the decimal point a '.', so a device locale that uses ','
             // cannot break the query string. units=imperial makes "temp" a Fahrenheit value.
-            var url = "http://api.openweathermap.org/data/2.5/weather?lat=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + position.Longitude.ToString(CultureInfo.InvariantCulture) + "&appid=YOUR_OPENWEATHERMAP_API_KEY&units=imperial";
+            var url = Settings.WeatherUrlSettings + "?lat=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + position.Longitude.ToString(CultureInfo.InvariantCulture) + "&appid=YOUR_OPENWEATHERMAP_API_KEY&units=imperial";
 
             var request = new HttpRequestMessage();
             request.Method = HttpMethod.Get;
@@ -404,7 +404,7 @@ namespace RalreLia.Views
         {
             try
             {
-                var url = "http://api.openweathermap.org/data/2.5/weather?lat=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + position.Longitude.ToString(CultureInfo.InvariantCulture) + "&appid=YOUR_OPENWEATHERMAP_API_KEY&units=imperial";
+                var url = Settings.WeatherUrlSettings + "?lat=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + position.Longitude.ToString(CultureInfo.InvariantCulture) + "&appid=YOUR_OPENWEATHERMAP_API_KEY&units=imperial";
 
                 var request = new HttpRequestMessage();
                 request.Method = HttpMethod.Get;
