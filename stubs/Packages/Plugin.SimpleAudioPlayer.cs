@@ -1,0 +1,50 @@
+// Stands in for Plugin.SimpleAudioPlayer: the phone's speaker. Load (re)starts a sound, as the
+// app's callers expect; what starts and stops playing is written to what the user sees.
+using Plugin.SimpleAudioPlayer.Abstractions;
+using Stubs;
+
+namespace Plugin.SimpleAudioPlayer
+{
+    public interface ISimpleAudioPlayer
+    {
+        bool Loop { get; set; }
+        bool Load(string fileName);
+        void Stop();
+    }
+
+    public static class CrossSimpleAudioPlayer
+    {
+        public static ISimpleAudioPlayer Current { get; } = new Speaker();
+    }
+}
+
+// The app also imports this namespace (CalculatePage.6); the speaker lives in it.
+namespace Plugin.SimpleAudioPlayer.Abstractions
+{
+    class Speaker : ISimpleAudioPlayer
+    {
+        string playing;
+
+        public bool Loop { get; set; }
+
+        public bool Load(string fileName)
+        {
+            lock (this)
+                playing = fileName;
+            Phone.Say("sound: " + fileName + (Loop ? " (loop)" : ""));
+            return true;
+        }
+
+        public void Stop()
+        {
+            string stopped;
+            lock (this)
+            {
+                stopped = playing;
+                playing = null;
+            }
+            if (stopped != null)
+                Phone.Say("sound stopped: " + stopped);
+        }
+    }
+}
