@@ -730,12 +730,12 @@ namespace RalreLia.Views
                 // preference is muted.
                 if (Settings.SoundPreferenceSettings)
                 {
-                    SpeakerButton.ImageSource = "sound_speaker.png";
+                    SpeakerButton.Image = "sound_speaker.png";
                     muted = false;
                 }
                 else
                 {
-                    SpeakerButton.ImageSource = "mute_speaker.png";
+                    SpeakerButton.Image = "mute_speaker.png";
                     muted = true;
                     audioPlayer.Loop = false;
                     audioPlayer.Stop();
@@ -823,13 +823,13 @@ namespace RalreLia.Views
                 // the same icon later.
                 if (muted)
                 {
-                    SpeakerButton.ImageSource = "sound_speaker.png";
+                    SpeakerButton.Image = "sound_speaker.png";
                     muted = false;
                     Settings.SoundPreferenceSettings = true;
                 }
                 else
                 {
-                    SpeakerButton.ImageSource = "mute_speaker.png";
+                    SpeakerButton.Image = "mute_speaker.png";
                     muted = true;
                     audioPlayer.Loop = false;
                     audioPlayer.Stop();
