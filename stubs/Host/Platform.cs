@@ -115,15 +115,14 @@ namespace Stubs.Host
             lastWork = start;
             while (!stop())
             {
+                bool open = HttpWatch.Open > 0;
+                if (clock.ElapsedMilliseconds - start > (open ? 60000 : 4000))
+                    return;
                 if (RunOne(10))
                     continue;
-                long now = clock.ElapsedMilliseconds;
-                bool open = HttpWatch.Open > 0;
                 ThreadPool.GetMaxThreads(out int max, out _);
                 ThreadPool.GetAvailableThreads(out int free, out _);
-                if (now - lastWork >= 200 && !open && max == free && ThreadPool.PendingWorkItemCount == 0 && work.Count == 0)
-                    return;
-                if (now - start > (open ? 60000 : 4000))
+                if (clock.ElapsedMilliseconds - lastWork >= 200 && !open && max == free && ThreadPool.PendingWorkItemCount == 0 && work.Count == 0)
                     return;
             }
         }
@@ -225,7 +224,6 @@ namespace Stubs.Host
                 Label l => l.FontSize,
                 Button b => b.FontSize,
                 Entry e => e.FontSize,
-                Editor e => e.FontSize,
                 Picker p => p.FontSize,
                 DatePicker d => d.FontSize,
                 _ => 14,
@@ -237,7 +235,6 @@ namespace Stubs.Host
                 Label l => l.Text ?? l.FormattedText?.ToString(),
                 Button b => b.Text,
                 Entry e => string.IsNullOrEmpty(e.Text) ? e.Placeholder : e.Text,
-                Editor e => e.Text,
                 Picker p => p.SelectedItem?.ToString() ?? p.Title,
                 DatePicker d => d.Date.ToString(d.Format),
                 _ => null,
@@ -248,11 +245,9 @@ namespace Stubs.Host
             {
                 Label _ => new Size(width, line * Math.Max(1, Math.Ceiling(width / fill))),
                 Button _ => new Size(width + 32, Math.Max(48, line + 24)),
-                Editor _ => new Size(fill, 96),
-                Entry _ or Picker _ or DatePicker _ or TimePicker _ or SearchBar _ => new Size(Math.Max(width + 16, 64), 48),
-                Switch _ or CheckBox _ or ActivityIndicator _ => new Size(48, 48),
+                Entry _ or Picker _ or DatePicker _ => new Size(Math.Max(width + 16, 64), 48),
+                Switch _ or ActivityIndicator _ => new Size(48, 48),
                 Slider _ => new Size(fill, 48),
-                Stepper _ => new Size(100, 48),
                 ProgressBar _ => new Size(fill, 8),
                 _ => new Size(fill, double.IsInfinity(heightConstraint) ? 300 : heightConstraint),
             };

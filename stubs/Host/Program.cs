@@ -90,10 +90,19 @@ namespace Stubs.Host
             FilePath.Path = Head.Data;
             if (api != null)
                 Settings.API_URLSettings = api;
-            // TODO(lead): the settings that replace the fixed hosts (GAPS.md section 6) are added by
-            // the lead; until they exist these two options are refused.
-            if (probe != null && !SetSetting("ReachabilityHostSettings", probe) || weather != null && !SetSetting("WeatherUrlSettings", weather))
-                return 2;
+            if (probe != null)
+            {
+                int colon = probe.LastIndexOf(':');
+                if (colon < 1 || !int.TryParse(probe.Substring(colon + 1), out int port))
+                {
+                    Console.Error.WriteLine(Usage);
+                    return 2;
+                }
+                Settings.ReachabilityHostSettings = probe.Substring(0, colon);
+                Settings.ReachabilityPortSettings = port;
+            }
+            if (weather != null)
+                Settings.WeatherUrlSettings = weather;
 
             try
             {
@@ -109,15 +118,6 @@ namespace Stubs.Host
             Screen.Loop(Console.IsInputRedirected);
             Environment.Exit(0);
             return 0;
-        }
-
-        static bool SetSetting(string name, string value)
-        {
-            var property = typeof(Settings).GetProperty(name);
-            if (property == null)
-                Console.Error.WriteLine($"this app has no {name} yet");
-            property?.SetValue(null, value);
-            return property != null;
         }
     }
 }

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -34,7 +35,6 @@ namespace Stubs.Host
         {
             public string Text;
             public Func<string, bool> Answer;
-            public Action Cancel;
             public bool Shown;
         }
 
@@ -68,20 +68,25 @@ namespace Stubs.Host
             MainLoop.Current.AfterWork = () => { Sync(); Asking(); };
         }
 
-        /// <summary>A prompt (the Acr.UserDialogs stand-in's Stubs.Phone.Ask): the next input line, null when input ends.</summary>
+        /// <summary>A prompt (the Acr.UserDialogs stand-in's Stubs.Phone.Ask): the next input line.</summary>
         public static Task<string> Prompt(string question)
         {
             var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-            Ask("ask: " + question, line => answer.TrySetResult(line), () => answer.TrySetResult(null));
+            Ask("ask: " + question, line => answer.TrySetResult(line));
             return answer.Task;
         }
 
-        static void Ask(string text, Func<string, bool> answer, Action cancel)
+        /// <summary>Puts a question on show (on the main thread); the next input line is offered
+        /// to answer, which returns false for a line that answers nothing.</summary>
+        static void Ask(string text, Func<string, bool> answer)
         {
             if (MainLoop.Current.OnMainThread)
-                questions.Enqueue(new Question { Text = text, Answer = answer, Cancel = cancel });
+            {
+                questions.Enqueue(new Question { Text = text, Answer = answer });
+                Asking();
+            }
             else
-                MainLoop.Current.Post(_ => Ask(text, answer, cancel), null);
+                MainLoop.Current.Post(_ => Ask(text, answer), null);
         }
 
         static void Alert(AlertArguments a)
@@ -99,7 +104,7 @@ namespace Stubs.Host
                 else
                     return false;
                 return true;
-            }, () => a.SetResult(false));
+            });
         }
 
         static void Sheet(ActionSheetArguments a)
@@ -118,7 +123,7 @@ namespace Stubs.Host
                 if (pick != null)
                     a.SetResult(pick);
                 return pick != null;
-            }, () => a.SetResult(a.Cancel));
+            });
         }
 
         static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
@@ -170,8 +175,6 @@ namespace Stubs.Host
                 if (!Asking())
                     Print();
             }
-            while (questions.TryDequeue(out var q))
-                q.Cancel();
         }
 
         // ---- pages on show -------------------------------------------------------------------
@@ -268,6 +271,13 @@ namespace Stubs.Host
                 if (view is NavigationPage)
                     ((IPageController)view).ContainerArea = new Rectangle(0, BarHeight, Width, Height - BarHeight);
                 view.IsPlatformEnabled = true;
+                // A list's renderer realizes its rows: their views take focus like any other.
+                if (view is ListView list)
+                {
+                    void Rows() { foreach (var cell in list.TemplatedItems) if (cell is ViewCell v && v.View != null) Enable(v.View); }
+                    ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += (_, __) => MainLoop.Current.Post(___ => Rows(), null);
+                    Rows();
+                }
             }
             foreach (var child in element.LogicalChildren)
                 Enable(child);
@@ -389,11 +399,8 @@ namespace Stubs.Host
                 case InputView i: return Quote(i.Text);
                 case Picker p: return (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? Quote(p.Items[p.SelectedIndex]) : "none") + " of [" + string.Join(" | ", p.Items) + "]";
                 case DatePicker d: return d.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                case TimePicker t: return t.Time.ToString();
                 case Switch s: return s.IsToggled ? "on" : "off";
-                case CheckBox c: return c.IsChecked ? "checked" : "unchecked";
                 case Slider s: return Number(s.Value);
-                case Stepper s: return Number(s.Value);
                 case ProgressBar p: return Number(p.Progress);
                 case ActivityIndicator a: return a.IsRunning ? "running" : "stopped";
                 case ListView l: return l.TemplatedItems.Count + " rows";
@@ -422,12 +429,6 @@ namespace Stubs.Host
                         row.Add((null, Quote(t.Text), t));
                         if (!string.IsNullOrEmpty(t.Detail))
                             row.Add((null, Quote(t.Detail), t));
-                        break;
-                    case SwitchCell s:
-                        row.Add((null, Quote(s.Text) + (s.On ? " on" : " off"), s));
-                        break;
-                    case EntryCell e:
-                        row.Add((null, Quote(e.Label) + " " + Quote(e.Text), e));
                         break;
                     case ViewCell v when v.View != null:
                         var names = Names(cell, false);
@@ -488,6 +489,8 @@ namespace Stubs.Host
                     int index = menu == null ? -1 : Rows(menu).ToList().FindIndex(r => r.Any(c => c.value == Quote(rest)));
                     if (index < 0)
                         Say($"no menu entry {rest}");
+                    else if (Blocked(menu) is string off)
+                        Say("the menu is " + off);
                     else
                     {
                         flyout.IsPresented = true;
@@ -498,6 +501,8 @@ namespace Stubs.Host
                     var map = page == null ? null : Tree(page).Select(t => t.element).OfType<RalreLia.ExtendedMap>().FirstOrDefault();
                     if (map == null)
                         Say("no map on this page");
+                    else if (Blocked(map) is string off)
+                        Say("the map is " + off);
                     else if (double.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out double lat)
                         && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out double lon))
                         map.OnTap(new Position(lat, lon));
@@ -523,9 +528,9 @@ namespace Stubs.Host
                 Say($"no {what} on this page");
                 return true;
             }
-            if (target is VisualElement view && (!view.IsEnabled || Hidden(view)))
+            if (Blocked(target) is string blocked)
             {
-                Say($"{what} is {(view.IsEnabled ? "hidden" : "disabled")}");
+                Say($"{what} is {blocked}");
                 return true;
             }
             switch (verb, target)
@@ -561,9 +566,6 @@ namespace Stubs.Host
                 case ("toggle", Switch toggle):
                     Change(toggle, Switch.IsToggledProperty, !toggle.IsToggled);
                     break;
-                case ("toggle", CheckBox box):
-                    Change(box, CheckBox.IsCheckedProperty, !box.IsChecked);
-                    break;
                 case ("date", DatePicker picker):
                     if (DateTime.TryParseExact(arg, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                         Change(picker, DatePicker.DateProperty, date);
@@ -574,9 +576,6 @@ namespace Stubs.Host
                     ((ISliderController)slider).SendDragStarted();
                     slider.SetValueFromRenderer(Slider.ValueProperty, value);
                     ((ISliderController)slider).SendDragCompleted();
-                    break;
-                case ("slide", Stepper stepper) when double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out double value):
-                    stepper.SetValueFromRenderer(Stepper.ValueProperty, value);
                     break;
                 case ("item", ListView list):
                     if (int.TryParse(arg, out int row) && row >= 1 && row <= list.TemplatedItems.Count)
@@ -591,15 +590,16 @@ namespace Stubs.Host
             return true;
         }
 
-        static bool Hidden(Element element)
+        /// <summary>"hidden" or "disabled" when the element or a parent is (a disabled parent takes the touches), else null.</summary>
+        static string Blocked(Element element)
         {
             for (; element != null; element = element.Parent)
-                if (element is VisualElement v && !v.IsVisible)
-                    return true;
-            return false;
+                if (element is VisualElement v && (!v.IsVisible || !v.IsEnabled))
+                    return v.IsVisible ? "disabled" : "hidden";
+            return null;
         }
 
-        /// <summary>A picker, switch or date picker set as its dialog or thumb would: focus, value, focus lost.</summary>
+        /// <summary>A picker, switch or date picker set as its dialog or touch would: focus, value, focus lost.</summary>
         static void Change(VisualElement view, BindableProperty property, object value)
         {
             Enable(view);
@@ -608,26 +608,27 @@ namespace Stubs.Host
             view.Unfocus();
         }
 
-        /// <summary>A touch on a view: its own tap gestures or, failing those, its nearest parent's;
-        /// a text field or picker without any takes the focus.</summary>
+        /// <summary>A touch on a view: its own tap gestures; else a text field or picker takes the
+        /// focus; else the nearest parent with tap gestures gets the tap.</summary>
         static void Tap(VisualElement target)
         {
             for (Element e = target; e is View view; e = e.Parent)
             {
                 var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-                if (taps.Count == 0)
-                    continue;
-                foreach (var tap in taps)
-                    sendTapped.Invoke(tap, new object[] { view });
-                return;
+                if (taps.Count > 0)
+                {
+                    foreach (var tap in taps)
+                        sendTapped.Invoke(tap, new object[] { view });
+                    return;
+                }
+                if (view == target && (view is InputView || view is Picker || view is DatePicker))
+                {
+                    Enable(view);
+                    view.Focus();
+                    return;
+                }
             }
-            if (target is InputView || target is Picker || target is DatePicker)
-            {
-                Enable(target);
-                target.Focus();
-            }
-            else
-                Say("nothing happens");
+            Say("nothing happens");
         }
 
         /// <summary>
@@ -662,7 +663,7 @@ namespace Stubs.Host
             return elements.FirstOrDefault(e => pageNames.TryGetValue(e, out var n) && n == name)
                 ?? toolbar.FirstOrDefault(t => pageNames.TryGetValue(t, out var n) && n == name)
                 ?? toolbar.FirstOrDefault(t => Same(t.Text, name))
-                ?? (Element)elements.OfType<Button>().Where(b => !Hidden(b)).FirstOrDefault(b => Same(b.Text, name));
+                ?? (Element)elements.OfType<Button>().Where(b => Blocked(b) != "hidden").FirstOrDefault(b => Same(b.Text, name));
         }
     }
 }
