@@ -26,7 +26,7 @@ namespace Stubs.Host
     /// </summary>
     sealed class MainLoop : SynchronizationContext
     {
-        public static readonly MainLoop Current = new MainLoop();
+        public static readonly MainLoop Main = new MainLoop();
         static readonly Stopwatch clock = Stopwatch.StartNew();
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();
@@ -173,13 +173,13 @@ namespace Stubs.Host
     {
         static readonly HttpClient http = new HttpClient();
 
-        public bool IsInvokeRequired => !MainLoop.Current.OnMainThread;
+        public bool IsInvokeRequired => !MainLoop.Main.OnMainThread;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => MainLoop.Current.Post(_ => action(), null);
+        public void BeginInvokeOnMainThread(Action action) => MainLoop.Main.Post(_ => action(), null);
 
         public Ticker CreateTicker() => new HostTicker();
 
@@ -211,7 +211,7 @@ namespace Stubs.Host
 
         public void OpenUriAction(Uri uri) => Screen.Say("open: " + uri);
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback) => MainLoop.Current.StartTimer(interval, callback);
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => MainLoop.Main.StartTimer(interval, callback);
 
         public void QuitApplication() => Screen.Close();
 
@@ -262,7 +262,7 @@ namespace Stubs.Host
         Timer timer;
 
         protected override void EnableTimer() =>
-            timer = new Timer(_ => MainLoop.Current.Post(__ => SendSignals(), null), null, 0, 16);
+            timer = new Timer(_ => MainLoop.Main.Post(__ => SendSignals(), null), null, 0, 16);
 
         protected override void DisableTimer()
         {

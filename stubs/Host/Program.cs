@@ -73,7 +73,7 @@ namespace Stubs.Host
             Phone.Ask = Screen.Prompt;
             Phone.Say = Screen.Say;
 
-            MainLoop.Current.Attach(Console.In);
+            MainLoop.Main.Attach(Console.In);
             SystemResources.Init();
             DependencyService.Register<IFileHelper, Head>();
             DependencyService.Register<ISaveAndLoad, Head>();

@@ -65,7 +65,7 @@ namespace Stubs.Host
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (_, a) => Alert(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (_, a) => Sheet(a));
             app.DescendantAdded += (_, e) => Enable(e.Element);
-            MainLoop.Current.AfterWork = () => { Sync(); Asking(); };
+            MainLoop.Main.AfterWork = () => { Sync(); Asking(); };
         }
 
         /// <summary>A prompt (the Acr.UserDialogs stand-in's Stubs.Phone.Ask): the next input line.</summary>
@@ -80,13 +80,13 @@ namespace Stubs.Host
         /// to answer, which returns false for a line that answers nothing.</summary>
         static void Ask(string text, Func<string, bool> answer)
         {
-            if (MainLoop.Current.OnMainThread)
+            if (MainLoop.Main.OnMainThread)
             {
                 questions.Enqueue(new Question { Text = text, Answer = answer });
                 Asking();
             }
             else
-                MainLoop.Current.Post(_ => Ask(text, answer), null);
+                MainLoop.Main.Post(_ => Ask(text, answer), null);
         }
 
         static void Alert(AlertArguments a)
@@ -145,7 +145,7 @@ namespace Stubs.Host
         /// </summary>
         public static void Loop(bool echo)
         {
-            var loop = MainLoop.Current;
+            var loop = MainLoop.Main;
             Sync();
             loop.Pump(Asking);
             if (!Asking())
@@ -275,7 +275,7 @@ namespace Stubs.Host
                 if (view is ListView list)
                 {
                     void Rows() { foreach (var cell in list.TemplatedItems) if (cell is ViewCell v && v.View != null) Enable(v.View); }
-                    ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += (_, __) => MainLoop.Current.Post(___ => Rows(), null);
+                    ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += (_, __) => MainLoop.Main.Post(___ => Rows(), null);
                     Rows();
                 }
             }
@@ -346,7 +346,7 @@ namespace Stubs.Host
                 Say("=== (no page) ===");
                 return;
             }
-            var lines = new List<string> { $"=== {page.Title} ({page.GetType().Name}) ===" };
+            var lines = new List<string> { $"=== {(string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ")}({page.GetType().Name}) ===" };
             if (shown.OfType<FlyoutPage>().FirstOrDefault() is FlyoutPage flyout && Tree(flyout.Flyout).Select(t => t.element).OfType<ListView>().FirstOrDefault() is ListView menu)
                 lines.Add("menu: " + string.Join(" | ", Rows(menu).Select(r => string.Join(" ", r.Select(c => c.value.Trim('"'))))));
             var names = Names(page, true);
