@@ -51,29 +51,17 @@ namespace Stubs.Host
     {
         const string Usage = "usage: dotnet run --project stubs/Host -- [--data DIR] [--api URL] [--probe HOST:PORT] [--weather URL]";
 
-        static int Main(string[] args)
+        /// <summary>
+        /// What the head does before it creates the app: the data folder, the platform, the head's
+        /// services, the device id, the screen and the settings that point the app at this machine.
+        /// </summary>
+        internal static bool Setup(string data, string api, string probe, string weather)
         {
-            string data = "host-data", api = null, probe = null, weather = null;
-            for (int i = 0; i < args.Length; i++)
-            {
-                string value = i + 1 < args.Length ? args[i + 1] : null;
-                switch (value == null ? null : args[i++])
-                {
-                    case "--data": data = value; break;
-                    case "--api": api = value; break;
-                    case "--probe": probe = value; break;
-                    case "--weather": weather = value; break;
-                    default:
-                        Console.Error.WriteLine(Usage);
-                        return 2;
-                }
-            }
             Head.Data = Directory.CreateDirectory(Path.GetFullPath(data)).FullName;
             Phone.DataFolder = Head.Data;
             Phone.Ask = Screen.Prompt;
             Phone.Say = Screen.Say;
 
-            MainLoop.Main.Attach(Console.In);
             SystemResources.Init();
             DependencyService.Register<IFileHelper, Head>();
             DependencyService.Register<ISaveAndLoad, Head>();
@@ -94,16 +82,39 @@ namespace Stubs.Host
             {
                 int colon = probe.LastIndexOf(':');
                 if (colon < 1 || !int.TryParse(probe.Substring(colon + 1), out int port))
-                {
-                    Console.Error.WriteLine(Usage);
-                    return 2;
-                }
+                    return false;
                 Settings.ReachabilityHostSettings = probe.Substring(0, colon);
                 Settings.ReachabilityPortSettings = port;
             }
             if (weather != null)
                 Settings.WeatherUrlSettings = weather;
 
+            return true;
+        }
+
+        static int Main(string[] args)
+        {
+            string data = "host-data", api = null, probe = null, weather = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                string value = i + 1 < args.Length ? args[i + 1] : null;
+                switch (value == null ? null : args[i++])
+                {
+                    case "--data": data = value; break;
+                    case "--api": api = value; break;
+                    case "--probe": probe = value; break;
+                    case "--weather": weather = value; break;
+                    default:
+                        Console.Error.WriteLine(Usage);
+                        return 2;
+                }
+            }
+            if (!Setup(data, api, probe, weather))
+            {
+                Console.Error.WriteLine(Usage);
+                return 2;
+            }
+            MainLoop.Main.Attach(Console.In);
             try
             {
                 var app = new App();

@@ -33,15 +33,20 @@ namespace Plugin.Settings
     class FileSettings : ISettings
     {
         JObject values;
+        string valuesPath;
 
         string FilePath => Path.Combine(Phone.DataFolder, "settings.json");
 
+        // Read again when the data folder changes.
         JObject Values
         {
             get
             {
-                if (values == null)
+                if (values == null || valuesPath != FilePath)
+                {
+                    valuesPath = FilePath;
                     values = File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject();
+                }
                 return values;
             }
         }
