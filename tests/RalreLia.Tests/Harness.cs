@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RalreLia.Tests
 {
     /// <summary>Paths of the built stand-ins, found from the repository root.</summary>
