@@ -123,69 +123,11 @@ namespace RalreLia.Models
         }
 
         /// <summary>
-        /// Sends one request: path is joined to the base URI as it is (its values already
-        /// escaped), body, when given, goes as JSON. Body of the result is set on 200 only.
+        /// Sends one request through the client (DotNetQuickStart.SendAsync).
         /// </summary>
-        private async Task<HttpOperationResponse<T>> SendAsync<T>(string method, string path, JObject body, Func<JToken, T> deserialize, CancellationToken cancellationToken, [CallerMemberName] string operation = "")
+        private Task<HttpOperationResponse<T>> SendAsync<T>(string method, string path, JObject body, Func<JToken, T> deserialize, CancellationToken cancellationToken, [CallerMemberName] string operation = "")
         {
-            // Tracing
-            bool shouldTrace = ServiceClientTracing.IsEnabled;
-            string invocationId = null;
-            if (shouldTrace)
-            {
-                invocationId = ServiceClientTracing.NextInvocationId.ToString();
-                ServiceClientTracing.Enter(invocationId, this, operation, new Dictionary<string, object>());
-            }
-            // Construct URL
-            var _baseUrl = Client.BaseUri.AbsoluteUri;
-            if (_baseUrl.EndsWith("/"))
-            {
-                _baseUrl = _baseUrl.Substring(0, _baseUrl.Length - 1);
-            }
-            // Create HTTP transport objects
-            HttpRequestMessage _httpRequest = new HttpRequestMessage(new HttpMethod(method), new Uri(_baseUrl + path));
-            if (body != null)
-            {
-                _httpRequest.Content = new StringContent(body.ToString(Newtonsoft.Json.Formatting.None), Encoding.UTF8, "application/json");
-            }
-            // Set Credentials
-            if (Client.Credentials != null)
-            {
-                cancellationToken.ThrowIfCancellationRequested();
-                await Client.Credentials.ProcessHttpRequestAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
-            }
-            // Send Request
-            if (shouldTrace)
-            {
-                ServiceClientTracing.SendRequest(invocationId, _httpRequest);
-            }
-            cancellationToken.ThrowIfCancellationRequested();
-            HttpResponseMessage _httpResponse = await Client.HttpClient.SendAsync(_httpRequest, cancellationToken).ConfigureAwait(false);
-            if (shouldTrace)
-            {
-                ServiceClientTracing.ReceiveResponse(invocationId, _httpResponse);
-            }
-            cancellationToken.ThrowIfCancellationRequested();
-            string _responseContent = await _httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
-            // Create Result
-            var _result = new HttpOperationResponse<T>();
-            _result.Request = _httpRequest;
-            _result.Response = _httpResponse;
-            // Deserialize Response
-            if (_httpResponse.StatusCode == HttpStatusCode.OK)
-            {
-                JToken _responseDoc = null;
-                if (!string.IsNullOrEmpty(_responseContent))
-                {
-                    _responseDoc = JToken.Parse(_responseContent);
-                }
-                _result.Body = deserialize(_responseDoc);
-            }
-            if (shouldTrace)
-            {
-                ServiceClientTracing.Exit(invocationId, _result);
-            }
-            return _result;
+            return Client.SendAsync(this, method, path, body, deserialize, cancellationToken, operation);
         }
     }
 }
