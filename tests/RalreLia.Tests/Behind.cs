@@ -39,6 +39,7 @@ namespace RalreLia.Tests
                 Settings.CompanyNameSettings = Company;
                 Settings.EmailSettings = email;
                 Settings.ManagerSettings = email == Manager;
+                Settings.ChangePasswordSettings = new DotNetQuickStart().DotNetEmployees.GetChangePassword_Manager(Company, email).ChangePassword;
                 var database = new DatabaseCommands();
                 database.CreateLocalDatabase();
                 Task.Run(() => database.UpdateLocalDatabase(new ProgressBar())).GetAwaiter().GetResult();
