@@ -790,9 +790,9 @@ namespace RalreLia.Views
             if (!SameUnits())
             {
                 if (Settings.DatabaseUnitsSettings.Split('|')[2].Equals("Fahrenheit"))
-                    ConvertCelsiusToFahrenheit(temperature);
+                    temperature = ConvertCelsiusToFahrenheit(temperature);
                 else
-                    ConvertFahrenheitToCelsius(temperature);
+                    temperature = ConvertFahrenheitToCelsius(temperature);
             }
 
             return temperature;

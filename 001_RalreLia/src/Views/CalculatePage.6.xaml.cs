@@ -234,7 +234,7 @@ namespace RalreLia.Views
 
             // Tension is converted to pounds first when the stored unit is newtons, so every
             // branch below works from pounds.
-            if (Settings.DatabaseUnitsSettings.Split('|')[0].Equals("Newtons"))
+            if (Settings.DatabaseUnitsSettings.Split('|')[1].Equals("Newtons"))
             {
                 value *= FromNewtonsToPounds;
             }
