@@ -43,6 +43,7 @@ namespace RalreLia.Tests
                 database.CreateLocalDatabase();
                 Task.Run(() => database.UpdateLocalDatabase(new ProgressBar())).GetAwaiter().GetResult();
                 database.Close();
+                Settings.DatabaseUnitsSettings = new DotNetQuickStart().DotNetConfigTable.GetDatabaseUnits(Company, App.UUID);
                 Settings.DateOfCheckInSettings = DateTime.Now.Date.ToString("MM/dd/yyyy");
             }
             return folder;
