@@ -204,7 +204,7 @@ namespace RalreLia.Views
                         // activity indicator comes to view while being updated
                         MyActivityIndicator.IsVisible = true;
                         // disable the interface while updating in background
-                        if (((MainPage)this.Parent.Parent) != null)
+                        if (this.Parent.Parent is MainPage)
                         {
                             ((MainPage)this.Parent.Parent).IsEnabled = false;
                             if (((MainPage)this.Parent.Parent).Master != null)
@@ -239,7 +239,7 @@ namespace RalreLia.Views
                                 // hide the activity indicator
                                 MyActivityIndicator.IsVisible = false;
                                 // enable the interface again
-                                if (((MainPage)this.Parent.Parent) != null)
+                                if (this.Parent.Parent is MainPage)
                                 {
                                     ((MainPage)this.Parent.Parent).IsEnabled = true;
                                     if (((MainPage)this.Parent.Parent).Master != null)
@@ -291,7 +291,7 @@ namespace RalreLia.Views
                         // hide the activity indicator
                         MyActivityIndicator.IsVisible = false;
                         // enable the interface again
-                        if (((MainPage)this.Parent.Parent) != null)
+                        if (this.Parent.Parent is MainPage)
                         {
                             ((MainPage)this.Parent.Parent).IsEnabled = true;
                             if (((MainPage)this.Parent.Parent).Master != null)
@@ -333,7 +333,7 @@ namespace RalreLia.Views
                     // hide the activity indicator
                     MyActivityIndicator.IsVisible = false;
                     // enable the interface again
-                    if (((MainPage)this.Parent.Parent) != null)
+                    if (this.Parent.Parent is MainPage)
                     {
                         ((MainPage)this.Parent.Parent).IsEnabled = true;
                         if (((MainPage)this.Parent.Parent).Master != null)
@@ -622,7 +622,7 @@ namespace RalreLia.Views
                     SettingsScroll.IsVisible = false;
                     ProgressStack.IsVisible = true;
                     // disable the interface while updating in background
-                    if (((MainPage)this.Parent.Parent) != null)
+                    if (this.Parent.Parent is MainPage)
                     {
                         ((MainPage)this.Parent.Parent).IsEnabled = false;
                         if (((MainPage)this.Parent.Parent).Master != null)
@@ -689,7 +689,7 @@ namespace RalreLia.Views
                     ProgressStack.IsVisible = false;
                     SettingsScroll.IsVisible = true;
                     // enable the interface again
-                    if (((MainPage)this.Parent.Parent) != null)
+                    if (this.Parent.Parent is MainPage)
                     {
                         ((MainPage)this.Parent.Parent).IsEnabled = true;
                         if (((MainPage)this.Parent.Parent).Master != null)
@@ -724,7 +724,7 @@ namespace RalreLia.Views
                     ProgressStack.IsVisible = false;
                     SettingsScroll.IsVisible = true;
                     // enable the interface again
-                    if (((MainPage)this.Parent.Parent) != null)
+                    if (this.Parent.Parent is MainPage)
                     {
                         ((MainPage)this.Parent.Parent).IsEnabled = true;
                         if (((MainPage)this.Parent.Parent).Master != null)
