@@ -65,6 +65,8 @@ namespace Stubs.Host
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (_, a) => Alert(a));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (_, a) => Sheet(a));
             app.DescendantAdded += (_, e) => Enable(e.Element);
+            // Android's platform drops the modal pages when the main page is replaced.
+            app.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) while (app.NavigationProxy.ModalStack.Count > 0) app.NavigationProxy.PopModalAsync(false); };
             MainLoop.Main.AfterWork = () => { Sync(); Asking(); };
         }
 
