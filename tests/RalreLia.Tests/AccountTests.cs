@@ -105,7 +105,8 @@ namespace RalreLia.Tests
         }
 
         // J9 (behind): the licence check is refused, so no confirmation is asked; the stored record
-        // is uploaded, the settings are reset and the Sign In page shows.
+        // is uploaded, the settings are reset and the Sign In page shows. Settings is opened from
+        // the toolbar, on top of the main page.
         [Fact]
         public void SignOutUploadsStoredRecordsAndResetsTheSettings()
         {
@@ -116,7 +117,7 @@ namespace RalreLia.Tests
             database.SaveSagTensionRecord(new SagTensionRecord { ID = "stored-1", IDNumber = 1, Conductor = "1/0 ACSR Raven", WorkPoint = "Pole 7", TargetTension = 745, InstalledTension = 760 });
             database.Close();
             using var phone = new Phone(backend, folder);
-            phone.Do("menu Settings");
+            phone.Do("tap Settings");
             var screen = phone.Do("tap SignOutButton");
             Assert.DoesNotContain("alert:", screen);
             Assert.Contains("=== Sign In (SignInPage)", screen);
