@@ -489,7 +489,7 @@ namespace RalreLia.Views
             // changes the column layout of the exported text file.
             string delimiter = "; ";
             return "IDNumber" + delimiter + "ID" + delimiter + "Conductor" + delimiter + "Conductor Category" + delimiter + "Time" + delimiter + "Date" + delimiter + "Ruling Span" + delimiter + "Target Span" + delimiter +
-                "Span Units" + delimiter + "NESC Loading District" + delimiter + "Sag Condition" + delimiter + "Design Temp" + delimiter +
+                "Span Units" + delimiter + "NESC Loading District" + delimiter + "Loading District Standard" + delimiter + "Sag Condition" + delimiter + "Design Temp" + delimiter +
                 "Installed Temp" + delimiter + "Temp Units" + delimiter + "Notes" + delimiter + "Target Tension" + delimiter + "Installed Tension" + delimiter +
                 "Tension Units" + delimiter + "Target Sag" + delimiter + "Installed Sag" + delimiter + "Sag Units" + delimiter + "Target Wave Time" + delimiter +
                 "Return Wave Count" + delimiter + "Installed Wave Time" + delimiter + "Return Wave Time Units" + delimiter + "Installed Value" + delimiter + "Installed Value Source" + delimiter +"Latitude" + delimiter +
@@ -688,7 +688,7 @@ namespace RalreLia.Views
                                                        new XElement(kmlns + "value", CalculatePage.ConvertInchesAutoThreshold(x.InstalledSag * 12, 15)))
                                                ), 
                                                new XElement(kmlns + "Point",
-                                                   new XElement(kmlns + "coordinates", x.Longitude + ", " + x.Latitude))))))));
+                                                   new XElement(kmlns + "coordinates", x.Longitude + "," + x.Latitude))))))));
                 // A declaration is prefixed by hand because XDocument.ToString omits the
                 // XDeclaration.
                 return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + Environment.NewLine + kmlls2.ToString();
