@@ -1037,7 +1037,7 @@ namespace RalreLia.Views
                     return;
                 }
 
-                var filePath = Path.Combine(specialPath, "RalreLiaRecords.txt");
+                var filePath = Path.Combine(specialPath, "RalreLiaRecords.kml");
                 
                 DependencyService.Get<ISaveAndLoad>().SaveTextInDownloads(filePath, kmlStr);
 
