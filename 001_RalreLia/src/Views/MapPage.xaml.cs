@@ -338,9 +338,7 @@ namespace RalreLia.Views
 				searchRadius = Math.Round(double.Parse(result.Value), 2);
 			}
 
-			Device.BeginInvokeOnMainThread(() => {
-				RadiusEntry.Text = searchRadius.ToString();
-			});
+			RadiusEntry.Text = searchRadius.ToString();
 		}
 
 		private async void PopulateMap(Position pos, double radius)
