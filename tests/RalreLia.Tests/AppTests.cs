@@ -93,7 +93,7 @@ namespace RalreLia.Tests
             var store = "alert: Update: A new version of RalreLia is available on the Google Play Store. Please download the latest update. [OK]\n"
                 + "open: https://play.google.com/store/apps/details?id=com.seldario.RalreLia\napp closed";
             if (newer)
-                Assert.Contains(store, phone.Screen.Replace("\r", ""));
+                Assert.Contains(store, phone.Ended().Replace("\r", ""));
             else
             {
                 Assert.Contains("=== Sag & Tension (CalculatePage) ===", phone.Screen);

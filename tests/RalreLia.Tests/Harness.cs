@@ -161,6 +161,15 @@ namespace RalreLia.Tests
             }
         }
 
+        /// <summary>Waits for the app to end the host and returns all it showed since the last command.</summary>
+        public string Ended()
+        {
+            process.WaitForExit(30000);
+            process.WaitForExit();
+            lock (output)
+                return Screen += output.ToString(read, output.Length - read);
+        }
+
         public void Dispose()
         {
             try { process.Kill(true); } catch (InvalidOperationException) { }
