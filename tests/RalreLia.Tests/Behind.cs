@@ -38,13 +38,15 @@ namespace RalreLia.Tests
                 Settings.SignedInSettings = true;
                 Settings.CompanyNameSettings = Company;
                 Settings.EmailSettings = email;
-                Settings.ManagerSettings = email == Manager;
-                Settings.ChangePasswordSettings = new DotNetQuickStart().DotNetEmployees.GetChangePassword_Manager(Company, email).ChangePassword;
+                var client = new DotNetQuickStart();
+                var flags = client.DotNetEmployees.GetChangePassword_Manager(Company, email);
+                Settings.ManagerSettings = flags.Manager;
+                Settings.ChangePasswordSettings = flags.ChangePassword;
                 var database = new DatabaseCommands();
                 database.CreateLocalDatabase();
                 Task.Run(() => database.UpdateLocalDatabase(new ProgressBar())).GetAwaiter().GetResult();
                 database.Close();
-                Settings.DatabaseUnitsSettings = new DotNetQuickStart().DotNetConfigTable.GetDatabaseUnits(Company, App.UUID);
+                Settings.DatabaseUnitsSettings = client.DotNetConfigTable.GetDatabaseUnits(Company, App.UUID);
                 Settings.DateOfCheckInSettings = DateTime.Now.Date.ToString("MM/dd/yyyy");
             }
             return folder;
