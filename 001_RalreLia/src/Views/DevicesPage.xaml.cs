@@ -1034,6 +1034,7 @@ namespace RalreLia.Views
                 IsNotScanning = false;
 
                 MoveConnectedDevicesToTop();
+                StartScan();
             }
             catch(Exception ex)
             {
