@@ -24,6 +24,7 @@ namespace RalreLia.Views
                 int tryCount = 0;
                 while (Settings.ReadingLiveDataSettings && Settings.LastOpenPageSettings.Equals("Sag & Tension") && dynamometer.IsDeviceConnected() && !reloadPrints)
                 {
+                    await Task.Delay(1);
                     // When a field or its text is null, the pass is skipped. After 10000 such
                     // passes in a row, any sound still playing is stopped, so a buzzer or alert
                     // does not keep looping while there is no reading.

@@ -473,8 +473,8 @@ namespace RalreLia.Views
 
         /// <summary>
         /// Polls one dyno and copies its reading into the entry until the page changes, a reload
-        /// begins, the device disconnects or its Order no longer matches entryOrder. The loop has
-        /// no delay, so it spins as fast as it can on a worker thread.
+        /// begins, the device disconnects or its Order no longer matches entryOrder. Each pass
+        /// waits a millisecond on a worker thread, so the main thread is not flooded with updates.
         /// </summary>
         private async void GetLiveTension(Dynamometer dynamometer, Label deviceNameLabel, Entry liveTensionEntry, int entryOrder)
         {
@@ -502,6 +502,7 @@ namespace RalreLia.Views
             }
             while (Settings.LastOpenPageSettings.Equals("Sag & Tension") && !reloadPrints && dynamometer.IsDeviceConnected() && dynamometer.Order == entryOrder)
             {
+                await Task.Delay(1);
                 if (!string.IsNullOrEmpty(dynamometer.LiveTensionReading))
                 {
                     Device.BeginInvokeOnMainThread(() =>
