@@ -241,10 +241,12 @@ namespace Plugin.BluetoothLE
             }
         }
 
+        // One notification at a time, as a device's link delivers them.
         void Notify(string text)
         {
-            if (notify && this.IsConnected())
-                notifications.OnNext(new CharacteristicGattResult(Encoding.ASCII.GetBytes(text)));
+            lock (this)
+                if (notify && this.IsConnected())
+                    notifications.OnNext(new CharacteristicGattResult(Encoding.ASCII.GetBytes(text)));
         }
 
         // A GATT operation: fails while the link is down, otherwise done and answered after 20 ms.
