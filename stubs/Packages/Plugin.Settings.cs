@@ -64,7 +64,13 @@ namespace Plugin.Settings
                 if (Values.TryGetValue(key, out var old) && JToken.DeepEquals(old, value))
                     return true;
                 Values[key] = value;
-                File.WriteAllText(FilePath, Values.ToString(Formatting.Indented));
+                // Written whole and then moved in place, as a phone's settings store is never
+                // seen half written.
+                File.WriteAllText(FilePath + ".new", Values.ToString(Formatting.Indented));
+                if (File.Exists(FilePath))
+                    File.Replace(FilePath + ".new", FilePath, null);
+                else
+                    File.Move(FilePath + ".new", FilePath);
                 return true;
             }
         }
