@@ -270,8 +270,13 @@ namespace Stubs.Host
                     SetFocus(view, args.Focus);
                     args.Result = true;
                 };
-                if (view is NavigationPage)
+                if (view is NavigationPage navigation)
+                {
                     ((IPageController)view).ContainerArea = new Rectangle(0, BarHeight, Width, Height - BarHeight);
+                    // Android's renderer takes a pop request while the page is still a child of the
+                    // navigation page: the page disappears then, its Parent still set, and not again.
+                    ((INavigationPageController)navigation).PopRequested += (_, args) => { shown.Remove(args.Page); args.Page.SendDisappearing(); };
+                }
                 view.IsPlatformEnabled = true;
                 // A list's renderer realizes its rows: their views take focus like any other.
                 if (view is ListView list)

@@ -1,5 +1,5 @@
 // Stands in for the phone itself: its data folder, its own state (phone.json), and the user who
-// answers its questions. Shared by the package stand-ins and the host stand-in (PHONE.md).
+// answers its questions. Shared by the package stand-ins and the host stand-in.
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -65,7 +65,7 @@ namespace RalreLia.Tests
             phone.Do("pick RulingSpanPicker 200");
             foreach (var (searchCase, tension, sag) in new[] {
                 ("NESC Heavy Design Tension", "2190 lbs", "31''"), ("Sag at 32°F with 0.5'' Ice", "1800 lbs", "24''"),
-                ("Sag at 212°F", "500 lbs", "17''"), ("Sag at 120°F", "569 lbs", "15''"), ("Sag at 15°F", "964 lbs", "9''") })
+                ("Sag at 212°F", "500 lbs", "17''"), ("Sag at 120°F", "569 lbs", "15''"), ("Sag at 0°F", "964 lbs", "9''") })
             {
                 phone.Do("pick SearchCasePicker " + searchCase);
                 var screen = phone.Do("tap SearchButton");

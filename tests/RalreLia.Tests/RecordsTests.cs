@@ -189,7 +189,8 @@ namespace RalreLia.Tests
         }
 
         // J32: the map opens on my location, a tap and the radius prompt set the point and radius,
-        // the server's records within it are pinned and counted, and both go back to the search.
+        // the server's records within it are pinned and counted, and both go back to the search
+        // without an error report.
         [Fact]
         public void MapPinsAndCountsServerRecordsAroundPoint()
         {
@@ -203,6 +204,7 @@ namespace RalreLia.Tests
             Assert.Contains("ask: Search Radius (mi)", phone.Do("tap RadiusEntry"));
             Assert.Equal("3", Shown(phone.Do("1"), "RecordCountValueLabel"));
             screen = phone.Do("back");
+            Assert.DoesNotContain("MapPage_Disappearing", fixture.Backend.ErrorLog);
             Assert.Equal("40.0021", Shown(screen, "LatitudeEntry"));
             Assert.Equal("-83.0015", Shown(screen, "LongitudeEntry"));
             Assert.Equal("1", Shown(screen, "RadiusEntry"));

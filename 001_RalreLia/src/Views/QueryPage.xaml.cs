@@ -561,13 +561,16 @@ namespace RalreLia.Views
                 //Update search cases based on district selected
                 if (Settings.StandardsCodeSettings == 1)
                 {
-                    // Under GO-95, index 6 is the loaded-temperature case, so its text tracks the
-                    // district. Under NESC, index 6 is Custom and is left alone.
+                    // The loaded-temperature case's text tracks the district: index 6 under GO-95,
+                    // index 5 under NESC.
                     searchCases[0] = "GO-95 " + LoadingDistrictPicker.Items[LoadingDistrictPicker.SelectedIndex] + " Design Tension";
                     searchCases[6] = "Sag at " + loadingDistrictsLoadedTemps[LoadingDistrictPicker.SelectedIndex].ToString() + "°F";
                 }
                 else
+                {
                     searchCases[0] = "NESC " + LoadingDistrictPicker.Items[LoadingDistrictPicker.SelectedIndex] + " Design Tension";
+                    searchCases[5] = "Sag at " + loadingDistrictsLoadedTemps[LoadingDistrictPicker.SelectedIndex].ToString() + "°F";
+                }
                 // The ice text follows the district. For example, Heavy gives "Sag at 32°F with
                 // 0.5'' Ice".
                 searchCases[1] = "Sag at 32°F with " + loadingDistrictsIce[LoadingDistrictPicker.SelectedIndex].ToString() + "'' Ice";
