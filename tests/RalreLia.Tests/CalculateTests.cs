@@ -62,11 +62,16 @@ namespace RalreLia.Tests
         // Custom ruling span 250 at 60 F: sag (0.98 + 2.13) / 2 = 1.555 ft = 18.66 in, tension
         // 755.5, 3 return waves sqrt(1.555 x 12 / 48.3) x 6 = 3.73 s; at 30 F each span is first
         // interpolated in temperature: sag (0.865 + 1.955) / 2 = 1.41 ft, tension 848.75. Shown
-        // with a 6 in threshold and 2 decimal places.
+        // with a 6 in threshold and 2 decimal places. Span 300 lacks its 120 F row here, which
+        // fails the lookup at 90 F: the app's error message.
         [Fact]
         public void CustomRulingSpanInterpolatesBetweenSpansAndShowsReturnWaves()
         {
-            using var backend = new Backend(d => d["companies"][0]["databaseUnits"] = "Feet|Pounds|Fahrenheit|Custom");
+            using var backend = new Backend(d =>
+            {
+                d["companies"][0]["databaseUnits"] = "Feet|Pounds|Fahrenheit|Custom";
+                d["companies"][0]["sagTension"].First(r => (int)r["Id"] == 6).Remove();
+            });
             using var phone = SignedIn(backend);
             InSettings(phone, "toggle AllowCustomRulingSpansSwitch", "type ReturnWavesEntry 3", "type AutoConversionThresholdEntry 6", "type SagTensionDecimalPlacesEntry 2");
             var screen = Pick(phone, "type RulingSpanEntry 250", "250", "60");
@@ -74,6 +79,9 @@ namespace RalreLia.Tests
             Assert.Contains("Entry ReturnWavesResult \"3.73 s\"", screen);
             phone.Do("type TemperatureEntry 30");
             Shows(phone.Do("tap CalculateButton"), "1' - 4.92''", "849 lbs");
+            phone.Do("type TemperatureEntry 90");
+            Assert.Contains("alert: Error: An error occurred! Please try again!", phone.Do("tap CalculateButton"));
+            phone.Do("OK");
             phone.Do("type RulingSpanEntry 350");
             Assert.Contains("alert: Error: Ruling Span is out of valid range!", phone.Do("tap CalculateButton"));
         }

@@ -21,7 +21,8 @@ namespace RalreLia.Views
     {
         /// <summary>
         /// Each error path shows its alert and returns early, leaving the result labels as they
-        /// were. Exceptions are caught at the bottom and only reported; the user sees nothing.
+        /// were. Exceptions are caught at the bottom, where the results are blanked, the user is
+        /// told and the error is reported.
         /// </summary>
         private async void CalculateButton_Clicked(object sender, EventArgs e)
         {
@@ -36,7 +37,7 @@ namespace RalreLia.Views
                 bool IsCustomRulingSpanValid = false;
 
                 // Validate RulingSpan...
-                if (RulingSpanPicker.SelectedIndex > -1)
+                if (!Settings.CustomRulingSpansSettings && RulingSpanPicker.SelectedIndex > -1)
                     IsCustomRulingSpanValid = true;
                 else if (Settings.CustomRulingSpansSettings && (!string.IsNullOrEmpty(RulingSpanEntry.Text) && int.TryParse(RulingSpanEntry.Text, out int n)))
                     IsCustomRulingSpanValid = true;
@@ -446,8 +447,16 @@ namespace RalreLia.Views
             }
             catch (Exception ex)
             {
-                // Failures are reported only when a connection is available. Offline, the
-                // exception is swallowed.
+                // The results of earlier inputs are blanked and the user told. Failures are
+                // reported only when a connection is available.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    TargetSagResult.Text = "";
+                    TargetTensionResult.Text = "";
+                    ReturnWavesResult.Text = "";
+                    DisplayAlert("Error", "An error occurred! Please try again!", "OK");
+                });
+
                 if (NetworkTools.CheckInternetConnection())
                 {
                     client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, 
