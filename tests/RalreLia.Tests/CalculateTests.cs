@@ -122,7 +122,8 @@ namespace RalreLia.Tests
 
         // Tables in metres, newtons and Celsius: the typed span (250 ft = 76.2 m) and temperature
         // (59 F = 15 C) are converted to the tables' units, the tension back to pounds. Sag
-        // 0.3 + 16.2 x 0.012 = 0.4944 m = 19.5 in; tension 3354 N = 754 lbs.
+        // 0.3 + 16.2 x 0.012 = 0.4944 m = 19.5 in, 1.62 ft with a threshold of 0; tension
+        // 3354 N = 754 lbs.
         [Fact]
         public void MetricTablesConvertTheTemperatureAndShowTheTensionInPounds()
         {
@@ -134,6 +135,8 @@ namespace RalreLia.Tests
             using var phone = SignedIn(backend);
             InSettings(phone, "toggle AllowCustomRulingSpansSwitch");
             Shows(Pick(phone, "type RulingSpanEntry 250", "250", "59"), "19''", "754 lbs");
+            InSettings(phone, "type AutoConversionThresholdEntry 0");
+            Shows(phone.Do("tap CalculateButton"), "1.62'", "754 lbs");
         }
 
         // J14: the line filter page narrows the conductor list; it keeps at least one type on.

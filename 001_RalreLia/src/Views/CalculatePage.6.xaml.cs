@@ -59,9 +59,8 @@ namespace RalreLia.Views
                 convertedInput *= FromMetersToInchesFactor;
             }
 
-            // With US local units and a threshold of 0, the raw input is shown in its stored unit
-            // with a single foot mark, for example "12.50'". The value is not converted to inches
-            // here.
+            // With US local units and a threshold of 0, the sag is shown in feet with a single
+            // foot mark, for example "12.50'".
             if (Settings.LocalUnitsSettings.Contains("US"))
             {
                 if (Math.Round(convertedInput, Settings.SagTensionDecimalPlacesSettings) > Settings.AutoConversionInchesSettings)
@@ -70,7 +69,7 @@ namespace RalreLia.Views
                     {
                         // The format always shows two decimals, even though the value is first
                         // rounded to SagTensionDecimalPlacesSettings places.
-                        return string.Format("{0:0.00}", Math.Round(input, Settings.SagTensionDecimalPlacesSettings)) + "'";
+                        return string.Format("{0:0.00}", Math.Round(convertedInput / FromFeetToInchesFactor, Settings.SagTensionDecimalPlacesSettings)) + "'";
                     }
                     else if (convertedInput > -1.0)
                     {
@@ -131,7 +130,7 @@ namespace RalreLia.Views
                 {
                     if (Settings.AutoConversionInchesSettings == 0)
                     {
-                        return string.Format("{0:0.00}", Math.Round(input, numberOfDecimalPlaces)) + "'";
+                        return string.Format("{0:0.00}", Math.Round(convertedInput / FromFeetToInchesFactor, numberOfDecimalPlaces)) + "'";
                     }
                     else if (convertedInput > -1.0)
                     {
@@ -190,7 +189,7 @@ namespace RalreLia.Views
                 {
                     if (Settings.AutoConversionInchesSettings == 0)
                     {
-                        return string.Format("{0:0.00}", Math.Round(input, Settings.SagTensionDecimalPlacesSettings)) + "'";
+                        return string.Format("{0:0.00}", Math.Round(convertedInput / FromFeetToInchesFactor, Settings.SagTensionDecimalPlacesSettings)) + "'";
                     }
                     else if (convertedInput > -1.0)
                     {
