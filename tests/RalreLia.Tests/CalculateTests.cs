@@ -227,6 +227,29 @@ namespace RalreLia.Tests
             Assert.Equal((760.0, 0.955, 2.923), (record.InstalledTension, Math.Round(record.InstalledSag, 3), Math.Round(record.InstalledWaveTime, 3)));
         }
 
+        // J17 offline on a new day (no check-in): each time the page appears again, its saves
+        // keep record ids of their own.
+        [Fact]
+        public void OfflineSavesOnANewDayKeepTheirOwnRecordIds()
+        {
+            string folder;
+            using (var backend = new Backend())
+                folder = Behind.SignedIn(backend);
+            Settings.DateOfCheckInSettings = DateTime.Now.Date.AddDays(-1).ToString("MM/dd/yyyy");
+            using var phone = new Phone(null, folder);
+            foreach (var count in new[] { "1", "2" })
+            {
+                phone.Do("menu Sag & Tension");
+                Pick(phone, "200", "200", "60");
+                phone.Do("tap Edit Tension");
+                phone.Do("745");
+                phone.Do("tap SaveButton");
+                phone.Do("Neutral");
+                phone.Do("OK");
+                Assert.Contains("Label RecordCountLabel \"" + count + "\"", phone.Do("menu Records"));
+            }
+        }
+
         static void FreshSettings() => Stubs.Host.Program.Setup(Repo.NewFolder(), null, null, null);
 
         static Sag_Tension[] Rows(params float[] temperatures) => temperatures.Select(t => new Sag_Tension { Temperature = t, RulingSpan = t }).ToArray();

@@ -617,8 +617,8 @@ namespace RalreLia.Views
                     }
                 }
 
-                // Not reached when an exception is caught below, so after a failure the button can
-                // stay disabled.
+                // Not reached when an exception is caught below, which enables the button again
+                // itself.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     SaveButton.IsEnabled = true;
@@ -626,6 +626,11 @@ namespace RalreLia.Views
             }
             catch (Exception ex)
             {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    SaveButton.IsEnabled = true;
+                });
+
                 if (NetworkTools.CheckInternetConnection())
                 {
                     client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, ex.Message, ex.StackTrace, AppVersion, "CalculatePage SaveButton_Clicked", 2291);

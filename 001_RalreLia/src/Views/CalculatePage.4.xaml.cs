@@ -122,8 +122,9 @@ namespace RalreLia.Views
             //save record
             SagTensionRecord sagTenRecord = new SagTensionRecord();
             // The counter is stored before any later check can abandon the save, so a cancelled or
-            // failed save still uses up its number and saved IDs can have gaps.
-            sagTenRecord.IDNumber = Settings.HighestRecordIdSettings + 1;
+            // failed save still uses up its number and saved IDs can have gaps. It also passes
+            // today's stored records, as the new-day reset repeats while the check-in cannot run.
+            sagTenRecord.IDNumber = Math.Max(Settings.HighestRecordIdSettings + 1, GetNextAvailableIdForSagTenRecord(recordList.Where(r => r.Date == String.Format("{0:MM-dd-yyyy}", DateTime.Today.Date)).ToList()));
             Settings.HighestRecordIdSettings = sagTenRecord.IDNumber;
             sagTenRecord.Time = String.Format("{0:HH:mm:ss}", DateTime.Now);
             sagTenRecord.Date = String.Format("{0:MM-dd-yyyy}", DateTime.Today.Date);
