@@ -557,14 +557,14 @@ namespace RalreLia.Views
                 sqlStatement = sqlStatement + " Where (" + all + ")";
             }
 
-            // The reference list is added as an AND group of ORed references. An empty list adds
-            // no reference limit.
+            // The reference list is added as an AND group of ORed references, or as the Where
+            // clause when no filter is on. An empty list adds no reference limit.
             string refstr = "";
             for (int i = 0; i < refList.Count; i++)
             {
                 if (i == 0)
                 {
-                    refstr = refstr + " AND (Reference = " + refList[i].ToString();
+                    refstr = refstr + (String.IsNullOrEmpty(all) ? " Where" : " AND") + " (Reference = " + refList[i].ToString();
                 }
                 else
                 {
