@@ -46,7 +46,7 @@ namespace RalreLia.Tests
             return port;
         }
 
-        public static Process Start(string dll, string args, bool input)
+        public static Process Start(string dll, string args, bool input, string culture = null)
         {
             var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args)
             {
@@ -55,6 +55,8 @@ namespace RalreLia.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
+            if (culture != null)
+                info.Environment["LC_ALL"] = culture;
             return Process.Start(info);
         }
     }
@@ -111,7 +113,7 @@ namespace RalreLia.Tests
         readonly StringBuilder output = new StringBuilder();
         int read;
 
-        public Phone(Backend backend, string dataFolder = null, object state = null)
+        public Phone(Backend backend, string dataFolder = null, object state = null, string culture = null)
         {
             DataFolder = dataFolder ?? Repo.NewFolder();
             if (state != null)
@@ -119,7 +121,7 @@ namespace RalreLia.Tests
             string args = "--data \"" + DataFolder + "\"";
             if (backend != null)
                 args += " --api " + backend.Url + " --probe 127.0.0.1:" + backend.Port + " --weather " + backend.Url + "/data/2.5/weather";
-            process = Repo.Start(Repo.Built("Host"), args, true);
+            process = Repo.Start(Repo.Built("Host"), args, true, culture);
             process.OutputDataReceived += (_, e) => { if (e.Data != null) lock (output) { output.AppendLine(e.Data); Monitor.PulseAll(output); } };
             process.BeginOutputReadLine();
             Screen = Next();

@@ -76,12 +76,12 @@ namespace RalreLia.Tests
             phone.Do("OK");
         }
 
-        Phone Open(string folder, string page)
+        Phone Open(string folder, string page, string culture = null)
         {
             string copy = Repo.NewFolder();
             foreach (var file in Directory.GetFiles(folder))
                 File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-            var phone = new Phone(fixture.Backend, copy);
+            var phone = new Phone(fixture.Backend, copy, culture: culture);
             phone.Do("menu " + page);
             return phone;
         }
@@ -95,7 +95,7 @@ namespace RalreLia.Tests
             .Descendants(Kml + "Placemark").Select(p => (string)p.Element(Kml + "name")).OrderBy(n => n));
 
         // J26, J27: the arrows and a typed number move through the records; a confirmed delete
-        // removes the one shown, for good.
+        // removes the one shown, for good, and with none shown there is nothing to delete.
         [Fact]
         public void BrowseAndDeleteLocalRecords()
         {
@@ -109,6 +109,7 @@ namespace RalreLia.Tests
             Assert.Equal("Pole 1 to 2", Shown(phone.Do("tap |<"), "WorkPointLabel"));
             Assert.Equal("Pole 7 to 8", Shown(phone.Do("type CurrentRecordNumberEntry 2"), "WorkPointLabel"));
             Assert.Equal("", Shown(phone.Do("type CurrentRecordNumberEntry 9"), "WorkPointLabel"));
+            Assert.DoesNotContain("alert:", phone.Do("tap Delete"));
             phone.Do("type CurrentRecordNumberEntry 2");
 
             Assert.Contains("alert: Delete Record: Are you sure you want to delete this record?", phone.Do("tap Delete"));
@@ -173,12 +174,14 @@ namespace RalreLia.Tests
             Assert.Contains("maps app opens: 40.0021, -83.0015 at 40.0021, -83.0015", phone.Do("tap Location"));
         }
 
-        // J31: the KML export holds a placemark per record, with its data and a "lon,lat" point,
-        // and is handed to Google Earth.
-        [Fact]
-        public void GoogleEarthGetsKmlOfRecords()
+        // J31: the KML export holds a placemark per record, with its data and a "lon,lat" point
+        // (also on a phone with decimal commas), and is handed to Google Earth.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("de_DE.UTF-8")]
+        public void GoogleEarthGetsKmlOfRecords(string culture)
         {
-            using var phone = Open(fixture.Lineman, "Records");
+            using var phone = Open(fixture.Lineman, "Records", culture);
             string path = Path.Combine(phone.DataFolder, "RalreLiaRecords.kml");
             Assert.Contains("launch: googleEarth:// " + path, phone.Do("tap Google Earth"));
             var placemarks = XDocument.Load(path).Descendants(Kml + "Placemark").ToList();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
@@ -119,7 +120,8 @@ namespace RalreLia.Views
         {
             try
             {
-                if (records.Count < 1)
+                // Only a shown record (number 1 to Count in the entry) can be deleted.
+                if (records.Count < 1 || !int.TryParse(CurrentRecordNumberEntry.Text, out int shownRecordNumber) || shownRecordNumber < 1 || shownRecordNumber > records.Count)
                     return;
                 // The confirmation result arrives on a background continuation, so the removal and
                 // every label update are marshalled back to the main thread.
@@ -688,7 +690,7 @@ namespace RalreLia.Views
                                                        new XElement(kmlns + "value", CalculatePage.ConvertInchesAutoThreshold(x.InstalledSag * 12, 15)))
                                                ), 
                                                new XElement(kmlns + "Point",
-                                                   new XElement(kmlns + "coordinates", x.Longitude + "," + x.Latitude))))))));
+                                                   new XElement(kmlns + "coordinates", x.Longitude.ToString(CultureInfo.InvariantCulture) + "," + x.Latitude.ToString(CultureInfo.InvariantCulture)))))))));
                 // A declaration is prefixed by hand because XDocument.ToString omits the
                 // XDeclaration.
                 return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + Environment.NewLine + kmlls2.ToString();
