@@ -321,7 +321,7 @@ namespace RalreLia.Views
 				}
 
 				originalUnformattedInput = result.Value;
-				result = await UserDialogs.Instance.PromptAsync("(mi)", "Search Radius", "OK", "Cancel", originalUnformattedInput, InputType.Number);
+				result = await UserDialogs.Instance.PromptAsync("(mi)", "Search Radius", "OK", "Cancel", originalUnformattedInput, InputType.DecimalNumber);
 			}
 			// Clamps to the range 0.1 to 10000 and rounds to 2 decimals. For example, 0 becomes
 			// 0.1 and 3.14159 becomes 3.14.
@@ -351,34 +351,42 @@ namespace RalreLia.Views
             }
             apiHasBeenCalled = true;
             
-			// clear record count
-			Device.BeginInvokeOnMainThread(() => {
-				RecordCountValueLabel.Text = "";});
-            
-			// The lookup is awaited off the UI thread, so every control update after it is
-			// marshalled back with BeginInvokeOnMainThread.
-			List<SagTensionRecord> stRecs = await client.DotNetSagTensionRecord.FindRecordsByDistanceAsync(Settings.CompanyNameSettings , App.UUID, pos.Latitude, pos.Longitude, radius);
-			List<SagTensionRecord> recs = stRecs;
-            
-			// plot pins
-			foreach (SagTensionRecord record in recs)
+			try
 			{
-				// Pins are appended after the single chosen-location pin that Map_Tapped left, so
-				// Pins[0] stays the chosen point.
+				// clear record count
 				Device.BeginInvokeOnMainThread(() => {
-					RecordsMap.Pins.Add(new Pin
-						{
-							Label = "(" + record.Latitude.ToString() + ", " + record.Longitude.ToString() + ")",
-							Position = new Position(record.Latitude, record.Longitude),
-							Address = record.ID
-						});
-				});
-			}
+					RecordCountValueLabel.Text = "";});
+            
+				// The lookup is awaited off the UI thread, so every control update after it is
+				// marshalled back with BeginInvokeOnMainThread.
+				List<SagTensionRecord> stRecs = await client.DotNetSagTensionRecord.FindRecordsByDistanceAsync(Settings.CompanyNameSettings , App.UUID, pos.Latitude, pos.Longitude, radius);
+				List<SagTensionRecord> recs = stRecs;
+            
+				// plot pins
+				foreach (SagTensionRecord record in recs)
+				{
+					// Pins are appended after the single chosen-location pin that Map_Tapped left, so
+					// Pins[0] stays the chosen point.
+					Device.BeginInvokeOnMainThread(() => {
+						RecordsMap.Pins.Add(new Pin
+							{
+								Label = "(" + record.Latitude.ToString() + ", " + record.Longitude.ToString() + ")",
+								Position = new Position(record.Latitude, record.Longitude),
+								Address = record.ID
+							});
+					});
+				}
 
-			// update record count
-			Device.BeginInvokeOnMainThread(() => {
-				// The count comes from the whole returned list, so it is 0 on an empty result.
-				RecordCountValueLabel.Text = recs.Count.ToString();});
+				// update record count
+				Device.BeginInvokeOnMainThread(() => {
+					// The count comes from the whole returned list, so it is 0 on an empty result.
+					RecordCountValueLabel.Text = recs.Count.ToString();});
+			}
+			catch (Exception ex)
+			{
+                if (NetworkTools.CheckInternetConnection())
+                    client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, ex.Message, ex.StackTrace, CalculatePage.AppVersion, "MapPage PopulateMap");
+			}
 
 			apiHasBeenCalled = false;
 		}
