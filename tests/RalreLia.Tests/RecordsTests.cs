@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using RalreLia.Models;
@@ -268,6 +272,61 @@ namespace RalreLia.Tests
             Assert.Equal("manager@example.com", Shown(screen, "UserEmailEntry"));
             Assert.Contains("Switch NotesSwitch on", screen);
             Assert.Equal("no such note", Shown(screen, "NotesEntry"));
+        }
+
+        // J33 on a phone that puts the day before the month: the remembered dates, and the filters
+        // after them, come back.
+        [Fact]
+        public void FiltersComeBackOnDayFirstPhone()
+        {
+            using var phone = Open(fixture.Manager, "Record Search", "en_GB.UTF-8");
+            phone.Do("date StartDatePicker 2026-06-01");
+            phone.Do("menu About");
+            var screen = phone.Do("menu Record Search");
+            Assert.Contains("DatePicker StartDatePicker 2026-06-01", screen);
+            Assert.Contains("DatePicker EndDatePicker " + DateTime.Now.Year + "-12-31", screen);
+            Assert.Contains("Switch LocationSwitch on", screen);
+        }
+
+        // J32-J34 when the connection drops during a request: the app keeps running, shows the form
+        // again and takes the next request.
+        [Fact]
+        public void RecordSearchSurvivesDroppedConnections()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend, Behind.SignedIn(backend, Behind.Manager));
+            phone.Do("menu Record Search");
+            backend.Dispose();
+            // In the backend's place: record requests are dropped unanswered, error reports taken.
+            var requests = new List<string>();
+            var server = new TcpListener(IPAddress.Loopback, backend.Port);
+            server.Start();
+            Task.Run(() =>
+            {
+                var buffer = new byte[65536];
+                while (true)
+                    using (var client = server.AcceptTcpClient())
+                        try
+                        {
+                            string request = Encoding.ASCII.GetString(buffer, 0, client.GetStream().Read(buffer));
+                            lock (requests) requests.Add(request);
+                            if (request.Length > 0 && !Regex.IsMatch(request, "/records/|/latitude/"))
+                                client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 4\r\nConnection: close\r\n\r\ntrue"));
+                        }
+                        catch (IOException) { }
+            });
+            int Sent(string path) { lock (requests) return requests.Count(r => r.Contains(path)); }
+            try
+            {
+                foreach (var (tap, again, path) in new[] { ("tap Query", "tap Query", "/records/kml"), ("tap Email", "tap Email", "/records/mail"), ("tap Map", "map 40 -83", "/latitude/") })
+                {
+                    phone.Do(tap);
+                    int sent = Sent(path);
+                    Assert.Matches("ActivityIndicatorStack hidden|RecordsMap", phone.Do(again));
+                    Assert.True(Sent(path) > sent, again + " sent no request");
+                }
+            }
+            finally { server.Stop(); }
         }
 
         // J34: Email has the backend mail the records matching the filters to the manager.

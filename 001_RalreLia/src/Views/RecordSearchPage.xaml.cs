@@ -16,8 +16,10 @@ using System.Net.NetworkInformation;
 
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace RalreLia.Views
 {
@@ -176,11 +178,11 @@ namespace RalreLia.Views
                     Helpers.Settings.LastUsedDateFromSettings = "01/01/" + currentYear.ToString();
                     Helpers.Settings.LastUsedDateToSettings = "12/31/" + currentYear.ToString();
                 }
-                // The stored dates are parsed back with Convert.ToDateTime. SaveChangesToSettings
-                // writes them as "MM-dd-yyyy", so the stored text and the culture used for parsing
-                // must agree on month-before-day order.
-                this.StartDatePicker.Date = Convert.ToDateTime(Helpers.Settings.LastUsedDateFromSettings);
-                this.EndDatePicker.Date = Convert.ToDateTime(Helpers.Settings.LastUsedDateToSettings);
+                // The stored dates are parsed back in the invariant culture, which reads month
+                // before day as SaveChangesToSettings writes them ("MM-dd-yyyy") whatever the
+                // phone's culture.
+                this.StartDatePicker.Date = Convert.ToDateTime(Helpers.Settings.LastUsedDateFromSettings, CultureInfo.InvariantCulture);
+                this.EndDatePicker.Date = Convert.ToDateTime(Helpers.Settings.LastUsedDateToSettings, CultureInfo.InvariantCulture);
 
                 // This uses the same opposite-then-actual toggle so LocationSwitch_Toggled runs
                 // and sets the entries and the map button to match the stored switch.
@@ -673,16 +675,17 @@ namespace RalreLia.Views
 						return;
 					}
 
-                    // SendRecordsRequest is async void and is not awaited. Its exceptions do not
-                    // reach the catch below, and it sets and clears sentRequest itself.
-                    this.SendRecordsRequest(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.EmailSettings, dateFrom, dateTo, latitude, longitude, radius, searchEmail, this.ToleranceSwitch.IsToggled, notes);
+                    // SendRecordsRequest is awaited, so its exceptions reach the catch below. It
+                    // sets and clears sentRequest itself.
+                    await this.SendRecordsRequest(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.EmailSettings, dateFrom, dateTo, latitude, longitude, radius, searchEmail, this.ToleranceSwitch.IsToggled, notes);
                 }
             }
             catch (Exception ex)
             {
                 // After a failure, the form is shown again and the enclosing MainPage and its
                 // Master are re-enabled, in case they were hidden or disabled before the
-                // exception.
+                // exception, and the next request is let through.
+                this.sentRequest = false;
                 Device.BeginInvokeOnMainThread(async () => {
 
                     this.ParentStack.IsVisible = true;
@@ -897,6 +900,7 @@ namespace RalreLia.Views
 			}
 			catch (Exception ex)
 			{
+				this.sentRequest = false;
 				Device.BeginInvokeOnMainThread(async () => {
 
 					this.ParentStack.IsVisible = true;
@@ -935,7 +939,7 @@ namespace RalreLia.Views
         /// <param name="searchEmail">Email for data search</param>
         /// <param name="toleranceException">Whether or not to check incongruent tolerance records or not</param>
         /// <param name="notes">Notes for data search</param>
-        private async void SendRecordsRequest(string companyName, string uiDeviceId, string email, string dateFrom, string dateTo, double latitude, double longitude, double radius, string searchEmail, bool toleranceException, string notes)
+        private async Task SendRecordsRequest(string companyName, string uiDeviceId, string email, string dateFrom, string dateTo, double latitude, double longitude, double radius, string searchEmail, bool toleranceException, string notes)
         {
             // The form is hidden and an activity indicator is shown while the server builds the
             // KML.
