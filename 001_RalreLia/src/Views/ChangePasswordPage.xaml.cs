@@ -257,7 +257,7 @@ namespace RalreLia.Views
                 });
 
                 // The short delay lets the queued main-thread change, hiding the form and showing
-                // the spinner, run before the blocking server call below.
+                // the spinner, run before the server call below.
                 await Task.Delay(100);
 
                 // The * also matches an empty string. Empty input cannot reach this point, though,
@@ -296,7 +296,7 @@ namespace RalreLia.Views
 
                 // A false result is reported to the user as a wrong old password. The new password
                 // is sent together with the email shown in EmailEntry and App.UUID.
-                if (client.DotNetEmployees.UpdateOldPassword(Settings.CompanyNameSettings, EmailEntry.Text, OldPasswordEntry.Text, NewPasswordEntry.Text, App.UUID) == false)
+                if (await client.DotNetEmployees.UpdateOldPasswordAsync(Settings.CompanyNameSettings, EmailEntry.Text, OldPasswordEntry.Text, NewPasswordEntry.Text, App.UUID) == false)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
