@@ -81,8 +81,8 @@ namespace RalreLia.Tests
                 Assert.Contains("open: " + uri + "\n", phone.Do("tap " + label).Replace("\r", ""));
         }
 
-        // J4: a newer store version shows the alert, opens the store and closes the app; the same
-        // version lets the app run and sets VersionCheck false.
+        // J4: a newer store version shows the alert, whose OK opens the store and closes the app; the
+        // same version lets the app run and sets VersionCheck false.
         [Theory]
         [InlineData("2.2.4.0", true)]
         [InlineData("2.2.3.3", false)]
@@ -90,10 +90,12 @@ namespace RalreLia.Tests
         {
             using var backend = new Backend();
             using var phone = new Phone(backend, Behind.SignedIn(backend, phoneState: new JObject { ["latestVersion"] = storeVersion }));
-            var store = "alert: Update: A new version of RalreLia is available on the Google Play Store. Please download the latest update. [OK]\n"
-                + "open: https://play.google.com/store/apps/details?id=com.seldario.RalreLia\napp closed";
             if (newer)
-                Assert.Contains(store, phone.Ended().Replace("\r", ""));
+            {
+                Assert.EndsWith("alert: Update: A new version of RalreLia is available on the Google Play Store. Please download the latest update. [OK]", phone.Screen.TrimEnd());
+                phone.Do("OK");
+                Assert.Contains("open: https://play.google.com/store/apps/details?id=com.seldario.RalreLia\napp closed", phone.Ended().Replace("\r", ""));
+            }
             else
             {
                 Assert.Contains("=== Sag & Tension (CalculatePage) ===", phone.Screen);

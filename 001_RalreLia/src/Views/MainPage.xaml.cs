@@ -38,6 +38,7 @@ namespace RalreLia.Views
     public MainPage(MasterPageItem item)
     {
       InitializeComponent();
+      Master = masterPage;
       masterPage.ListView.ItemSelected += OnItemSelected;
 
       // Set last open page on close of app
@@ -125,11 +126,10 @@ namespace RalreLia.Views
           // latestReleaseVersion stays empty, fails to parse and compares as 0.
           if (CompareVersions(Settings.VersionSettings, latestReleaseVersion) == 2)
           {
-            Device.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
-              DisplayAlert("Update", "A new version of RalreLia is available on the " + store + ". Please download the latest update.", "OK");
-              // The store opens and the app closes right after the alert is shown, without waiting
-              // for OK.
+              await DisplayAlert("Update", "A new version of RalreLia is available on the " + store + ". Please download the latest update.", "OK");
+              // The store opens and the app closes once the alert is dismissed with OK.
               Device.OpenUri(new Uri(url));
               // Platform specific close application code
               DependencyService.Get<ICloseApplication>().CloseApplication();
