@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using RalreLia.Models;
@@ -76,12 +80,12 @@ namespace RalreLia.Tests
             phone.Do("OK");
         }
 
-        Phone Open(string folder, string page)
+        Phone Open(string folder, string page, string culture = null)
         {
             string copy = Repo.NewFolder();
             foreach (var file in Directory.GetFiles(folder))
                 File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-            var phone = new Phone(fixture.Backend, copy);
+            var phone = new Phone(fixture.Backend, copy, culture: culture);
             phone.Do("menu " + page);
             return phone;
         }
@@ -95,7 +99,7 @@ namespace RalreLia.Tests
             .Descendants(Kml + "Placemark").Select(p => (string)p.Element(Kml + "name")).OrderBy(n => n));
 
         // J26, J27: the arrows and a typed number move through the records; a confirmed delete
-        // removes the one shown, for good.
+        // removes the one shown, for good, and with none shown there is nothing to delete.
         [Fact]
         public void BrowseAndDeleteLocalRecords()
         {
@@ -109,6 +113,7 @@ namespace RalreLia.Tests
             Assert.Equal("Pole 1 to 2", Shown(phone.Do("tap |<"), "WorkPointLabel"));
             Assert.Equal("Pole 7 to 8", Shown(phone.Do("type CurrentRecordNumberEntry 2"), "WorkPointLabel"));
             Assert.Equal("", Shown(phone.Do("type CurrentRecordNumberEntry 9"), "WorkPointLabel"));
+            Assert.DoesNotContain("alert:", phone.Do("tap Delete"));
             phone.Do("type CurrentRecordNumberEntry 2");
 
             Assert.Contains("alert: Delete Record: Are you sure you want to delete this record?", phone.Do("tap Delete"));
@@ -173,12 +178,14 @@ namespace RalreLia.Tests
             Assert.Contains("maps app opens: 40.0021, -83.0015 at 40.0021, -83.0015", phone.Do("tap Location"));
         }
 
-        // J31: the KML export holds a placemark per record, with its data and a "lon,lat" point,
-        // and is handed to Google Earth.
-        [Fact]
-        public void GoogleEarthGetsKmlOfRecords()
+        // J31: the KML export holds a placemark per record, with its data and a "lon,lat" point
+        // (also on a phone with decimal commas), and is handed to Google Earth.
+        [Theory]
+        [InlineData(null)]
+        [InlineData("de_DE.UTF-8")]
+        public void GoogleEarthGetsKmlOfRecords(string culture)
         {
-            using var phone = Open(fixture.Lineman, "Records");
+            using var phone = Open(fixture.Lineman, "Records", culture);
             string path = Path.Combine(phone.DataFolder, "RalreLiaRecords.kml");
             Assert.Contains("launch: googleEarth:// " + path, phone.Do("tap Google Earth"));
             var placemarks = XDocument.Load(path).Descendants(Kml + "Placemark").ToList();
@@ -265,6 +272,61 @@ namespace RalreLia.Tests
             Assert.Equal("manager@example.com", Shown(screen, "UserEmailEntry"));
             Assert.Contains("Switch NotesSwitch on", screen);
             Assert.Equal("no such note", Shown(screen, "NotesEntry"));
+        }
+
+        // J33 on a phone that puts the day before the month: the remembered dates, and the filters
+        // after them, come back.
+        [Fact]
+        public void FiltersComeBackOnDayFirstPhone()
+        {
+            using var phone = Open(fixture.Manager, "Record Search", "en_GB.UTF-8");
+            phone.Do("date StartDatePicker 2026-06-01");
+            phone.Do("menu About");
+            var screen = phone.Do("menu Record Search");
+            Assert.Contains("DatePicker StartDatePicker 2026-06-01", screen);
+            Assert.Contains("DatePicker EndDatePicker " + DateTime.Now.Year + "-12-31", screen);
+            Assert.Contains("Switch LocationSwitch on", screen);
+        }
+
+        // J32-J34 when the connection drops during a request: the app keeps running, shows the form
+        // again and takes the next request.
+        [Fact]
+        public void RecordSearchSurvivesDroppedConnections()
+        {
+            using var backend = new Backend();
+            using var phone = new Phone(backend, Behind.SignedIn(backend, Behind.Manager));
+            phone.Do("menu Record Search");
+            backend.Dispose();
+            // In the backend's place: record requests are dropped unanswered, error reports taken.
+            var requests = new List<string>();
+            var server = new TcpListener(IPAddress.Loopback, backend.Port);
+            server.Start();
+            Task.Run(() =>
+            {
+                var buffer = new byte[65536];
+                while (true)
+                    using (var client = server.AcceptTcpClient())
+                        try
+                        {
+                            string request = Encoding.ASCII.GetString(buffer, 0, client.GetStream().Read(buffer));
+                            lock (requests) requests.Add(request);
+                            if (request.Length > 0 && !Regex.IsMatch(request, "/records/|/latitude/"))
+                                client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 4\r\nConnection: close\r\n\r\ntrue"));
+                        }
+                        catch (IOException) { }
+            });
+            int Sent(string path) { lock (requests) return requests.Count(r => r.Contains(path)); }
+            try
+            {
+                foreach (var (tap, again, path) in new[] { ("tap Query", "tap Query", "/records/kml"), ("tap Email", "tap Email", "/records/mail"), ("tap Map", "map 40 -83", "/latitude/") })
+                {
+                    phone.Do(tap);
+                    int sent = Sent(path);
+                    Assert.Matches("ActivityIndicatorStack hidden|RecordsMap", phone.Do(again));
+                    Assert.True(Sent(path) > sent, again + " sent no request");
+                }
+            }
+            finally { server.Stop(); }
         }
 
         // J34: Email has the backend mail the records matching the filters to the manager.
