@@ -137,7 +137,9 @@ namespace RalreLia.Tests
             using var phone = new Phone(backend, Behind.SignedIn(backend, phoneState: InRange(Dyno(1, 0), Dyno(2, 0))));
             Until(phone, phone.Do("menu Devices"), s => Rows(s) == 2);
             Assert.Contains("sheet: Conductor Category [1 Primary Phase A | 2 Primary Phase B", phone.Do("type NicknameEntry@2 x"));
-            phone.Do("Neutral");
+            Thread.Sleep(11000);
+            Until(phone, phone.Do("Neutral"), s => s.Contains("alert: No Devices Found"));
+            Until(phone, phone.Do("Yes"), s => s.Contains("ListView DevicesListView 2 rows"));
             var screen = Until(phone, phone.Do("menu Devices"), s => Rows(s) == 2);
             Assert.Contains("2: NameLabel=\"Laird-0000002\" | NicknameEntry=\"Neutral\"", screen);
             Assert.Equal("Neutral", Stored(phone).Single(d => d.Name == "Laird-0000002").Nickname);

@@ -228,8 +228,11 @@ namespace RalreLia.Models
                         }
                         catch (Exception ex)
                         {
+                            // A failed write is tried again only while the device is still linked;
+                            // once the link drops, disconnect handling takes over.
                             Debug.WriteLine(ex.Message);
-                            DataCharacteristicDiscovered(characteristic);
+                            if (IsDeviceConnected())
+                                DataCharacteristicDiscovered(characteristic);
                             return;
                         }
 
@@ -261,13 +264,14 @@ namespace RalreLia.Models
 
                     });
 
-                    // Only values already parsed by PropertiesCharacteristicUpdated are copied.
-                    // Empty or zero fields keep whatever the stored device already has.
+                    // Only values already parsed by PropertiesCharacteristicUpdated are copied, the
+                    // load limit and calibration date only in a form accepted there. Empty or zero
+                    // fields keep whatever the stored device already has.
                     if (!String.IsNullOrEmpty(firmwareVersion))
                     {
                         btDevice.Firmware = firmwareVersion;
                     }
-                    if (dynoLimit != 0)
+                    if (dynoLimit >= 2500)
                     {
                         btDevice.LoadLimit = dynoLimit;
                     }
@@ -275,7 +279,7 @@ namespace RalreLia.Models
                     {
                         btDevice.SerialNumber = dynoSerialNumber;
                     }
-                    if (!String.IsNullOrEmpty(calibrationDate))
+                    if (calibrationDate.Split('/').Length > 2)
                     {
                         btDevice.CalibrationDate = calibrationDate;
                     }
@@ -285,11 +289,13 @@ namespace RalreLia.Models
             catch (Exception ex)
             {
                 // && binds tighter than ||, so a "reference not set" message retries on every
-                // platform, while "failed to write" retries only on Android.
+                // platform, while "failed to write" retries only on Android; either only while the
+                // device is still linked.
                 if (Device.RuntimePlatform.Equals("Android") && ex.Message.ToLower().Contains("failed to write") ||
                 ex.Message.ToLower().Contains("reference not set"))
                 {
-                    DataCharacteristicDiscovered(characteristic);
+                    if (IsDeviceConnected())
+                        DataCharacteristicDiscovered(characteristic);
                     return;
                 }
                 if (NetworkTools.CheckInternetConnection())
@@ -321,8 +327,8 @@ namespace RalreLia.Models
             }
             catch (Exception ex)
             {
-                // When Dyno is set but the failure is not the Android null-reference case, nothing
-                // is reported.
+                // Every failure other than the Android null-reference case with Dyno set is
+                // reported.
                 if (Dyno != null)
                 {
                     if (Device.RuntimePlatform.Equals("Android") && ex.Message.ToLower().Contains("not set to an instance of an object"))
@@ -336,6 +342,10 @@ namespace RalreLia.Models
                                 ReadDeviceProperties();
                             });
                         }
+                    }
+                    else if (NetworkTools.CheckInternetConnection())
+                    {
+                        client.DotNetErrorMessages.SendErrorMessage(RalreLia.Helpers.Settings.CompanyNameSettings, RalreLia.Helpers.Settings.EmailSettings, ex.Message, ex.StackTrace, RalreLia.Views.CalculatePage.AppVersion, "Dynamometer ReadDeviceProperties", 444);
                     }
                 }
                 else
@@ -433,7 +443,7 @@ namespace RalreLia.Models
                     if(check) {
                         check = (await RalreLia.Views.DevicesPage.CountEnumerator(adapter.GetConnectedDevices()) > 0);
                     }
-                    if (check && Dyno.Name.Contains("-"))
+                    if (check && Dyno.Name != null && Dyno.Name.Contains("-"))
                     {
                         dynoSerialNumber = Dyno.Name.Split('-')[1];
                         btDevice.SerialNumber = dynoSerialNumber;
@@ -480,7 +490,8 @@ namespace RalreLia.Models
                 if (Device.RuntimePlatform.Equals("Android") && ex.Message.ToLower().Contains("failed to write") ||
                 ex.Message.ToLower().Contains("reference not set"))
                 {
-                    PropertyCharacteristicDiscovered(characteristic);
+                    if (IsDeviceConnected())
+                        PropertyCharacteristicDiscovered(characteristic);
                     return;
                 }
                 if (NetworkTools.CheckInternetConnection())
