@@ -129,7 +129,8 @@ namespace RalreLia.Tests
             Assert.DoesNotContain(first + "\" | ConnectedLabel", screen);
         }
 
-        // J22: the conductor category picked for a device from the action sheet is kept.
+        // J22: the conductor category picked for a device from the action sheet is kept; a sheet
+        // left open past the list's timed reload leaves the timed reload going, which scans again.
         [Fact]
         public void CategoryPickedOnDevicesPageIsKept()
         {
@@ -199,6 +200,11 @@ namespace RalreLia.Tests
             Thread.Sleep(1000);
             var stored = Stored(phone);
             Assert.Equal(new[] { "", "3.0.0.7" }, stored.Select(d => d.Firmware));
+            Assert.Equal(new[] { 0, 12000 }, stored.Select(d => d.LoadLimit));
+            Assert.Equal(new[] { "", "3/1/2028" }, stored.Select(d => d.CalibrationDate));
+            // Live reading keeps none of the refused replies either.
+            Until(phone, phone.Do("menu Sag & Tension"), s => s.Contains(Entry(1, "0 lbs")) && s.Contains(Entry(2, "0 lbs")));
+            stored = Stored(phone);
             Assert.Equal(new[] { 0, 12000 }, stored.Select(d => d.LoadLimit));
             Assert.Equal(new[] { "", "3/1/2028" }, stored.Select(d => d.CalibrationDate));
         }

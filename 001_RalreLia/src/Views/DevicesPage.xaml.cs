@@ -31,7 +31,7 @@ namespace RalreLia.Views
         public IAdapter _bleAdapter;
 
         IDisposable scanner;
-        IDisposable disconnector;
+        CompositeDisposable disconnector = new CompositeDisposable();
 
         private Boolean timeoutEstablished = false;
 
@@ -206,9 +206,9 @@ namespace RalreLia.Views
                             await BleDisconnect(scanResult.Name);
                         }
                         
-                        // Each newly seen device replaces the subscription held in disconnector.
-                        // ClearSubscriptions disposes whatever it holds at that moment.
-                        disconnector = scanResult
+                        // Each newly seen device adds its subscription to disconnector.
+                        // ClearSubscriptions disposes all it holds at that moment.
+                        disconnector.Add(scanResult
                         .WhenStatusChanged()
                         .Subscribe(connectionState =>
                         {
@@ -241,7 +241,7 @@ namespace RalreLia.Views
                                     ClearSubscriptions();
                                 }
                             });
-                        });
+                        }));
                     }
                     else
                     {
@@ -498,7 +498,7 @@ namespace RalreLia.Views
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Only one timeout timer may be pending at a time. TimeoutElapsed clears the
-                    // flag when it runs its reload.
+                    // flag when its timer ends.
                     if (!timeoutEstablished)
                     {
                         timeoutEstablished = true;
@@ -615,10 +615,13 @@ namespace RalreLia.Views
                 // Skips the reload while a disconnect or a category pick holds CanReloadList
                 // false, while the scan button is showing, or once another page is open. Returning
                 // false makes Device.StartTimer fire this only once; StartScan arms the next
-                // timer.
+                // timer. While only a disconnect or a category pick holds the reload off, true keeps
+                // this timer to fire again a period later; otherwise the flag is cleared for the
+                // next StartScan.
                 if (!CanReloadList || IsNotScanning || !Helpers.Settings.LastOpenPageSettings.Contains("Devices"))
                 {
-                    return false;
+                    timeoutEstablished = !IsNotScanning && Helpers.Settings.LastOpenPageSettings.Contains("Devices");
+                    return timeoutEstablished;
                 }
 
                 // Not awaited: MoveConnectedDevicesToTop and the checks below run without waiting
@@ -973,7 +976,7 @@ namespace RalreLia.Views
             try
             {
                 // Holds off the timed reload while the link is closing. It is set back to true
-                // after the disconnect attempt below.
+                // once the disconnect attempt below ends, however it ends.
                 CanReloadList = false;
 
                 Boolean isAndroid = Device.RuntimePlatform.Equals("Android");
@@ -1016,6 +1019,10 @@ namespace RalreLia.Views
                 {
                     client.DotNetErrorMessages.SendErrorMessage(Helpers.Settings.CompanyNameSettings, Helpers.Settings.EmailSettings, ex.Message, ex.StackTrace, CalculatePage.AppVersion, "DevicesPage BleDisconnect", 1109);
                 }
+            }
+            finally
+            {
+                CanReloadList = true;
             }
         }
 
@@ -1294,7 +1301,7 @@ namespace RalreLia.Views
 
             if (disconnector != null)
             {
-                disconnector.Dispose();
+                disconnector.Clear();
             }
         }
 
