@@ -1,5 +1,5 @@
-// Stands in for Plugin.SimpleAudioPlayer: the phone's speaker. Load (re)starts a sound, as the
-// app's callers expect; what starts and stops playing is written to what the user sees.
+// Stands in for Plugin.SimpleAudioPlayer: the phone's speaker. Load loads a sound and Play
+// (re)starts it; what starts and stops playing is written to what the user sees.
 using Plugin.SimpleAudioPlayer.Abstractions;
 using Stubs;
 
@@ -9,6 +9,7 @@ namespace Plugin.SimpleAudioPlayer
     {
         bool Loop { get; set; }
         bool Load(string fileName);
+        void Play();
         void Stop();
     }
 
@@ -23,16 +24,24 @@ namespace Plugin.SimpleAudioPlayer.Abstractions
 {
     class Speaker : ISimpleAudioPlayer
     {
-        string playing;
+        string loaded, playing;
 
         public bool Loop { get; set; }
 
         public bool Load(string fileName)
         {
             lock (this)
-                playing = fileName;
-            Phone.Say("sound: " + fileName + (Loop ? " (loop)" : ""));
+                loaded = fileName;
             return true;
+        }
+
+        public void Play()
+        {
+            string started;
+            lock (this)
+                started = playing = loaded;
+            if (started != null)
+                Phone.Say("sound: " + started + (Loop ? " (loop)" : ""));
         }
 
         public void Stop()

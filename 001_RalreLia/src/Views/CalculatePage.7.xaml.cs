@@ -72,6 +72,7 @@ namespace RalreLia.Views
                     double targetTension, liveTension, closeThreshold;
                     if (!Double.TryParse(target, out targetTension) || !Double.TryParse(live, out liveTension))
                     {
+                        tryCount++;
                         if (tryCount >= 10000)
                         {
                             tryCount = 0;
@@ -135,10 +136,10 @@ namespace RalreLia.Views
                     if (liveTension > targetTension + closeThreshold && !this.muted)
                     {
                         tryCount = 0;
-                        // Reloading the same file every pass would restart it, so a file is loaded
-                        // only when the sound changes.
-                        if (!lastSound.Equals("overload-buzzer.wav"))
-                            audioPlayer.Load("overload-buzzer.wav");
+                        // Reloading and playing the same file every pass would restart it, so a file
+                        // is loaded and started only when the sound changes.
+                        if (!lastSound.Equals("overload-buzzer.wav") && audioPlayer.Load("overload-buzzer.wav"))
+                            audioPlayer.Play();
                         lastSound = "overload-buzzer.wav";
                         Task.Delay(1000).Wait();
                         continue;
@@ -162,8 +163,8 @@ namespace RalreLia.Views
                     if (tensionDifferece <= closeThreshold && !this.muted)
                     { 
                         tryCount = 0;
-                        if (!lastSound.Equals("long-alert.wav"))
-                            audioPlayer.Load("long-alert.wav");
+                        if (!lastSound.Equals("long-alert.wav") && audioPlayer.Load("long-alert.wav"))
+                            audioPlayer.Play();
                         lastSound = "long-alert.wav";
                         Task.Delay(1000).Wait();
 
@@ -172,8 +173,8 @@ namespace RalreLia.Views
                         audioPlayer.Loop = false;
                         audioPlayer.Stop();
                         tryCount = 0;
-                        if (!lastSound.Equals("short-beep.wav"))
-                            audioPlayer.Load("short-beep.wav");
+                        if (!lastSound.Equals("short-beep.wav") && audioPlayer.Load("short-beep.wav"))
+                            audioPlayer.Play();
                         lastSound = "short-beep.wav";
                         Task.Delay(pause).Wait();
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Plugin.BluetoothLE;
@@ -34,7 +35,7 @@ namespace RalreLia.Views
         private bool reloadPrints = false;
         private bool horizontalOrientation = true;
         DisplayOrientation LastOrientation = DeviceDisplay.MainDisplayInfo.Orientation;
-        private IDisposable disconnector;
+        private CompositeDisposable disconnector = new CompositeDisposable();
         private bool poorConnectionDisplayed;
         public object EditSagButton { get; private set; }
 
@@ -93,11 +94,11 @@ namespace RalreLia.Views
                     Device3LiveTensionEntry.Text = "";
                     Device4LiveTensionEntry.Text = "";
                     ReadLiveData();
-                    // One status subscription is made per saved dyno, but disconnector keeps only
-                    // the last one.
+                    // One status subscription is made per saved dyno, and disconnector keeps them
+                    // all.
                     for (int i = 0; i < App.SavedDynos.Count; i++)
                     {
-                        disconnector = App.SavedDynos[i].Dyno.WhenStatusChanged().Subscribe((connectionState) =>
+                        disconnector.Add(App.SavedDynos[i].Dyno.WhenStatusChanged().Subscribe((connectionState) =>
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
@@ -124,12 +125,13 @@ namespace RalreLia.Views
                                     ClearSubscriptions();
                                 }
                             });
-                        });
+                        }));
                     }
                 }
                 catch (Exception e)
                 {
                     string ahhhh = e.Message;
+                    if (NetworkTools.CheckInternetConnection()) client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, e.Message, e.StackTrace, AppVersion, "CalculatePage Constructor", 133);
                 }
 
                 // Every line-type filter is switched back on each time the page is built.
