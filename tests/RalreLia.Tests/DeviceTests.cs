@@ -129,7 +129,8 @@ namespace RalreLia.Tests
             Assert.DoesNotContain(first + "\" | ConnectedLabel", screen);
         }
 
-        // J22: the conductor category picked for a device from the action sheet is kept.
+        // J22: the conductor category picked for a device from the action sheet is kept; a sheet
+        // left open past the list's timed reload leaves the timed reload going, which scans again.
         [Fact]
         public void CategoryPickedOnDevicesPageIsKept()
         {
@@ -137,7 +138,9 @@ namespace RalreLia.Tests
             using var phone = new Phone(backend, Behind.SignedIn(backend, phoneState: InRange(Dyno(1, 0), Dyno(2, 0))));
             Until(phone, phone.Do("menu Devices"), s => Rows(s) == 2);
             Assert.Contains("sheet: Conductor Category [1 Primary Phase A | 2 Primary Phase B", phone.Do("type NicknameEntry@2 x"));
-            phone.Do("Neutral");
+            Thread.Sleep(11000);
+            Until(phone, phone.Do("Neutral"), s => s.Contains("alert: No Devices Found"));
+            Until(phone, phone.Do("Yes"), s => s.Contains("ListView DevicesListView 2 rows"));
             var screen = Until(phone, phone.Do("menu Devices"), s => Rows(s) == 2);
             Assert.Contains("2: NameLabel=\"Laird-0000002\" | NicknameEntry=\"Neutral\"", screen);
             Assert.Equal("Neutral", Stored(phone).Single(d => d.Name == "Laird-0000002").Nickname);
@@ -197,6 +200,11 @@ namespace RalreLia.Tests
             Thread.Sleep(1000);
             var stored = Stored(phone);
             Assert.Equal(new[] { "", "3.0.0.7" }, stored.Select(d => d.Firmware));
+            Assert.Equal(new[] { 0, 12000 }, stored.Select(d => d.LoadLimit));
+            Assert.Equal(new[] { "", "3/1/2028" }, stored.Select(d => d.CalibrationDate));
+            // Live reading keeps none of the refused replies either.
+            Until(phone, phone.Do("menu Sag & Tension"), s => s.Contains(Entry(1, "0 lbs")) && s.Contains(Entry(2, "0 lbs")));
+            stored = Stored(phone);
             Assert.Equal(new[] { 0, 12000 }, stored.Select(d => d.LoadLimit));
             Assert.Equal(new[] { "", "3/1/2028" }, stored.Select(d => d.CalibrationDate));
         }
