@@ -334,7 +334,7 @@ namespace RalreLia.Views
         }
         private void ClearSubscriptions()
         {
-            // A null disconnector means nothing was subscribed, so clearing is a no-op.
+            // Disposing releases every status subscription the constructor made.
             if (disconnector != null)
                 disconnector.Dispose();
         }
