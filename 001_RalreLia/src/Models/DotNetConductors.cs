@@ -74,12 +74,11 @@ namespace RalreLia.Models
             // Construct URL
             var _baseUrl = Client.BaseUri.AbsoluteUri;
             var _url = new System.Text.StringBuilder();
-            // Builds conductors/{companyName}/deviceId/{uiDeviceId}; the values are appended
-            // unescaped, so a slash in either adds a path segment.
+            // Builds conductors/{companyName}/deviceId/{uiDeviceId}, each value escaped.
             _url.Append("/conductors/");
-            _url.Append(companyName);
+            _url.Append(Uri.EscapeDataString(companyName));
             _url.Append("/deviceId");
-            _url.Append("/" + uiDeviceId);
+            _url.Append("/" + Uri.EscapeDataString(uiDeviceId));
 
             // Trims one trailing slash from the base so exactly one slash joins it to the path,
             // for example base host/api/ gives host/api/conductors/....
@@ -92,7 +91,7 @@ namespace RalreLia.Models
                 _url.Remove(0, 1);
             }
             var _fullUrl = _baseUrl + "/" + _url;
-            // Only spaces are percent-encoded; other reserved characters pass through unchanged.
+            // The values are already escaped, so no space is left to encode here.
             _fullUrl = _fullUrl.Replace(" ", "%20");
             // Create HTTP transport objects
             System.Net.Http.HttpRequestMessage _httpRequest = new System.Net.Http.HttpRequestMessage();

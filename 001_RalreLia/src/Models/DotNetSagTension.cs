@@ -78,16 +78,14 @@ namespace RalreLia.Models
             string value = "";
 
             value += "/sag_tension/";
-            // Path segments are appended as given with no escaping, so a company name or device id
-            // holding '/', '?' or '#' changes the path or query; only spaces are encoded further
-            // down.
-            value += "" + companyName;
+            // Each value is escaped, so a '/', '?' or '#' in it stays inside its path segment.
+            value += "" + Uri.EscapeDataString(companyName);
             value += "/deviceId";
-            value += "/" + uiDeviceId;
+            value += "/" + Uri.EscapeDataString(uiDeviceId);
             value += "/version";
             // The app version from settings is part of the key, so settings saved under another
             // app version are not returned.
-            value += "/" + Settings.VersionSettings;
+            value += "/" + Uri.EscapeDataString(Settings.VersionSettings);
             value += "/conductor";
             // Example path: company "Acme Power", device "abc", version "2", conductor 7 gives
             // "sag_tension/Acme%20Power/deviceId/abc/version/2/conductor/7" after joining.
@@ -109,8 +107,7 @@ namespace RalreLia.Models
 
              value = _baseUrl + "/" + value;
            
-            // Spaces in the company name or device id become %20 here; new Uri would otherwise
-            // reject nothing but send them unencoded.
+            // The values are already escaped, so no space is left to encode here.
             var _url = value.Replace(" ", "%20");
             
             
