@@ -149,6 +149,36 @@ namespace RalreLia.Tests
             Assert.Equal(1000f, database.ExecuteSqlStatementOnSagTension("Select * From Sag_Tension Where Id = 1").Single().InitialTension);
         }
 
+        // J10 behind the licence for a company named with a '#', on a phone without a GPS fix:
+        // the hash is read without the position and both tables are downloaded.
+        [Fact]
+        public async Task UpdateLocalDatabaseWithoutAFixForACompanyNamedWithAHash()
+        {
+            using var backend = new Backend();
+            var folder = Behind.SignedIn(backend);
+            using var pud = new Backend(data => data["companies"][0]["name"] = "Example PUD #1");
+            Settings.API_URLSettings = pud.Url;
+            Settings.CompanyNameSettings = "Example PUD #1";
+            Settings.ConductorHashByteSettings = Settings.SagTensionHashByteSettings = "";
+            File.WriteAllText(Path.Combine(folder, "phone.json"), "{}");
+            var database = new DatabaseCommands();
+            Assert.True(await database.UpdateLocalDatabase(new ProgressBar()).WaitAsync(TimeSpan.FromSeconds(40)));
+            Assert.Equal(pud.Data["companies"][0]["sagTension"].Count(), database.ExecuteSqlStatementOnSagTension("Select * From Sag_Tension").Count);
+        }
+
+        // J10 behind the licence with the service unreachable: the update fails and the local
+        // tables keep their rows.
+        [Fact]
+        public async Task UpdateLocalDatabaseWithTheServiceDownKeepsTheTables()
+        {
+            var backend = new Backend();
+            Behind.SignedIn(backend);
+            backend.Dispose();
+            var database = new DatabaseCommands();
+            await Assert.ThrowsAnyAsync<Exception>(() => database.UpdateLocalDatabase(new ProgressBar()));
+            Assert.Equal(4, database.ExecuteSqlStatementOnConductor("Select * From Conductor").Count);
+        }
+
         // J11: the Sag & Tension page syncs on appearing when the check-in date is past or a hash
         // is empty; the licence check refuses and signs out. Checked in today with both hashes,
         // the sync is skipped.

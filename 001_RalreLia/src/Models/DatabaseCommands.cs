@@ -43,6 +43,21 @@ namespace RalreLia.Models
             connection.Close();
         }
 
+        public void BeginTransaction()
+        {
+            connection.BeginTransaction();
+        }
+
+        public void Commit()
+        {
+            connection.Commit();
+        }
+
+        public void Rollback()
+        {
+            connection.Rollback();
+        }
+
 
 
 
@@ -112,8 +127,8 @@ namespace RalreLia.Models
                 progressBar.Progress = 0.0;
             });
 
-            // Stays empty if the permission check or the hash call throws. An empty hash then
-            // differs from any stored hash and forces a conductor reload.
+            // A failed permission check or hash call reaches the caller, as a failed sag-tension
+            // hash call below does, so no reload runs on a hash that was never read.
             string storedConductorHash = "";
 
             try
@@ -127,8 +142,7 @@ namespace RalreLia.Models
                 {
                     bool tryLocation = true;
                     // Each failed location attempt multiplies the timeout by ten, 100 ms, then 1
-                    // s, then 10 s and so on. The loop exits only after a position is read and the
-                    // hash call returns without throwing.
+                    // s, then 10 s. Without a position after that, the hash is read without one.
                     int timeTry = 100;
                     while (tryLocation)
                     {
@@ -141,12 +155,16 @@ namespace RalreLia.Models
                             storedConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings,App.UUID, RalreLia.Helpers.Settings.VersionSettings, position.Latitude, position.Longitude);
 
                         }
-                        catch (Exception ex)
+                        catch (Exception ex) when (tryLocation)
                         {
-                            // A failed hash call after a position was read also lands here and
-                            // retries with a longer timeout.
+                            // Only a failed location attempt lands here; a failed hash call after a
+                            // position was read passes on.
                             timeTry *= 10;
-
+                            if (timeTry > 10000)
+                            {
+                                tryLocation = false;
+                                storedConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.VersionSettings);
+                            }
                         }
                     }
                 }
@@ -158,17 +176,18 @@ namespace RalreLia.Models
             }
             catch
             {
-
+                throw;
             }
 
 
 
             // Conductors are replaced before the new hash is stored, so if the reload throws, the
-            // old hash stays and the next run tries again.
+            // old hash stays and the next run tries again. The reload is one transaction, so a
+            // failed download rolls the local rows back.
             if (!RalreLia.Helpers.Settings.ConductorHashByteSettings.Equals(storedConductorHash))
             {
                 updateNeeded = true;
-                UpdateConductors(progressBar);
+                connection.RunInTransaction(() => UpdateConductors(progressBar));
                 RalreLia.Helpers.Settings.ConductorHashByteSettings = storedConductorHash;
             }
 
@@ -182,8 +201,8 @@ namespace RalreLia.Models
             {
                 updateNeeded = true;
                 // Runs after the conductor refresh, because it walks the conductor rows now in the
-                // local table.
-                UpdateSagTension(progressBar);
+                // local table; like that refresh it is one transaction.
+                connection.RunInTransaction(() => UpdateSagTension(progressBar));
                 RalreLia.Helpers.Settings.SagTensionHashByteSettings = storedSagTensionHash;
             }
 

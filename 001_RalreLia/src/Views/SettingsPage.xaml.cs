@@ -569,6 +569,7 @@ namespace RalreLia.Views
         {
             bool recordsUpdated;
             string updatedDatabaseUnits;
+            DatabaseCommands databaseConnection = null;
             try
             {
                 // if an update has already been started - quit execution
@@ -633,10 +634,11 @@ namespace RalreLia.Views
                 });
 
                 // delete all locally stored conductor and sag and tension records so that we can download all new records from the Stringer database
-                DatabaseCommands databaseConnection = new DatabaseCommands();
+                databaseConnection = new DatabaseCommands();
                 // Only rows whose Reference or ConductorReference is above 0 are removed; rows at
-                // 0 or below stay on the device. The delete comes before the download, so these
-                // tables lack server rows until an update succeeds.
+                // 0 or below stay on the device. The delete and the download are one transaction,
+                // so a failed download rolls the tables back.
+                databaseConnection.BeginTransaction();
                 databaseConnection.ExecuteSqlStatementOnConductor("Delete From Conductor Where Reference > 0");
                 databaseConnection.ExecuteSqlStatementOnSagTension("Delete From Sag_Tension Where ConductorReference > 0");
 
@@ -650,6 +652,7 @@ namespace RalreLia.Views
                 {
                     return await databaseConnection.UpdateLocalDatabase(UpdateProgressBar);
                 });
+                databaseConnection.Commit();
                 // Units are fetched again after the download. The check below turns custom ruling
                 // spans off when the last '|' part is "Standard".
                 updatedDatabaseUnits = DotNetConfigTableExtension.GetDatabaseUnits(client.DotNetConfigTable, Settings.CompanyNameSettings, App.UUID);
@@ -710,6 +713,7 @@ namespace RalreLia.Views
             {
                 // update process has failed - allow for future calls to be made
                 updateLocalReq = false;
+                databaseConnection?.Rollback();
 
                 // The flag is already cleared, so a failure while sending the report cannot leave
                 // updates blocked.
