@@ -148,9 +148,9 @@ namespace RalreLia.Models
             if (values.Length == 1 && string.IsNullOrEmpty(values[0]))
                 return;
 
-            // Fewer than 33 fields is treated as unreadable, and the record is returned with
+            // Fewer than 34 fields is treated as unreadable, and the record is returned with
             // default property values.
-            if (values.Length < 33)
+            if (values.Length < 34)
                 return;
 
             // Numeric fields are parsed with the current culture, matching the culture-dependent
@@ -166,28 +166,29 @@ namespace RalreLia.Models
             TargetSpan = double.Parse(values[7]);
             SpanUnits = values[8];
             NESCLoadingDistrict = values[9];
-            SagCondition = values[10];
-            DesignTemp = double.Parse(values[11]);
-            InstalledTemp = double.Parse(values[12]);
-            TempUnits = values[13];
-            WorkPoint = values[14];
-            TargetTension = double.Parse(values[15]);
-            InstalledTension = double.Parse(values[16]);
-            TensionUnits = values[17];
-            TargetSag = double.Parse(values[18]);
-            InstalledSag = double.Parse(values[19]);
-            SagUnits = values[20];
-            TargetWaveTime = double.Parse(values[21]);
-            ReturnWaveCount = double.Parse(values[22]);
-            InstalledWaveTime = double.Parse(values[23]);
-            WaveTimeUnits = values[24];
-            InstalledValue = values[25];
+            LoadingDistrictStandard = values[10];
+            SagCondition = values[11];
+            DesignTemp = double.Parse(values[12]);
+            InstalledTemp = double.Parse(values[13]);
+            TempUnits = values[14];
+            WorkPoint = values[15];
+            TargetTension = double.Parse(values[16]);
+            InstalledTension = double.Parse(values[17]);
+            TensionUnits = values[18];
+            TargetSag = double.Parse(values[19]);
+            InstalledSag = double.Parse(values[20]);
+            SagUnits = values[21];
+            TargetWaveTime = double.Parse(values[22]);
+            ReturnWaveCount = double.Parse(values[23]);
+            InstalledWaveTime = double.Parse(values[24]);
+            WaveTimeUnits = values[25];
+            InstalledValue = values[26];
             // From here on, field positions depend on the field count, so i tracks the next unread
             // index.
-            int i = 26;
-            // At 34 or more fields, index 26 is read as InstalledValueSource. With 33 fields,
-            // index 26 is Latitude.
-            if (values.Length >= 34)
+            int i = 27;
+            // At 35 or more fields, index 27 is read as InstalledValueSource. With 34 fields,
+            // index 27 is Latitude.
+            if (values.Length >= 35)
             {
                 InstalledValueSource = values[i];
                 i++;
@@ -200,10 +201,10 @@ namespace RalreLia.Models
             UIDeviceId = values[i]; i++;
             DeviceName = values[i]; i++;
             DynoSerialNumber = values[i]; i++;
-            // At 38 or more fields, three dynamometer fields (firmware, load limit, calibration
+            // At 39 or more fields, three dynamometer fields (firmware, load limit, calibration
             // date) come before AppVersion. With fewer, they get the same empty or NaN values as
             // the parameterless constructor.
-            if (values.Length >= 38)
+            if (values.Length >= 39)
             {
                 FirmwareVersion = values[i]; i++;
                 DynoLoadLimit = double.Parse(values[i]); i++;
@@ -216,9 +217,9 @@ namespace RalreLia.Models
                 CalibrationDueDate = "";
             }
             AppVersion = values[i]; i++;
-            // With 35 or more fields, a trailing RecordVersion is read at i. Shorter strings are
+            // With 36 or more fields, a trailing RecordVersion is read at i. Shorter strings are
             // given record version 5.
-            if (values.Length >= 35)
+            if (values.Length >= 36)
                 RecordVersion = double.Parse(values[i]);
             else
                 RecordVersion = 5;
@@ -368,9 +369,9 @@ namespace RalreLia.Models
                 JToken rulingSpanValue = inputObject["RulingSpan"];
                 if (rulingSpanValue != null && rulingSpanValue.Type != JTokenType.Null)
                 {
-                    // Numeric readings are cast through float before being stored as double, so
-                    // they keep only about 7 significant digits. For example, a latitude of
-                    // 45.123456789 comes back close to 45.12346.
+                    // Numeric readings other than the position are cast through float before being
+                    // stored as double, so they keep only about 7 significant digits. For example,
+                    // a target tension of 1234.5678 comes back close to 1234.568.
                     RulingSpan = ((float)rulingSpanValue);
                 }
 
@@ -504,13 +505,13 @@ namespace RalreLia.Models
                 JToken latitudeValue = inputObject["Latitude"];
                 if (latitudeValue != null && latitudeValue.Type != JTokenType.Null)
                 {
-                    Latitude = ((float)latitudeValue);
+                    Latitude = ((double)latitudeValue);
                 }
 
                 JToken longitudeValue = inputObject["Longitude"];
                 if (longitudeValue != null && longitudeValue.Type != JTokenType.Null)
                 {
-                    Longitude = ((float)longitudeValue);
+                    Longitude = ((double)longitudeValue);
                 }
 
                 JToken userEmailValue = inputObject["UserEmail"];
