@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using SQLite;
 using System;
+using System.Globalization;
 
 
 namespace RalreLia.Models
@@ -303,8 +304,7 @@ namespace RalreLia.Models
                 JToken companyValue = inputObject["Company"];
                 if (!(companyValue == null) && companyValue.Type != JTokenType.Null)
                 {
-                    // Company stays null when the JSON omits it, and ToString below then throws on
-                    // that null.
+                    // Company stays null when the JSON omits it, and ToString below writes it empty.
                     Company = companyValue.ToString();
                 }
                 JToken multiplexValue = inputObject["Multiplex"];
@@ -353,35 +353,35 @@ namespace RalreLia.Models
         /// <summary>
         /// Builds one comma-terminated line per conductor in the same field order as the
         /// constructor. Commas inside a value are replaced with a double quote so they cannot split
-        /// a field, e.g. a description "2/0, ACSR" is written as 2/0" ACSR. Description and Company
-        /// must be non-null or this throws.
+        /// a field, e.g. a description "2/0, ACSR" is written as 2/0" ACSR. Numbers are written with
+        /// a '.' whatever the device culture; a null Description or Company is written empty.
         /// </summary>
         public override string ToString()
         {
-            return Reference.ToString().Replace(",", "\"") + ","
-                + Description.ToString().Replace(",", "\"") + ","
-                + Weight.ToString().Replace(",", "\"") + ","
-                + Diameter.ToString().Replace(",", "\"") + ","
+            return Reference.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + Description?.ToString().Replace(",", "\"") + ","
+                + Weight.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + Diameter.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
                 + PrimaryLine.ToString().Replace(",", "\"") + ","
                 + SecondaryLine.ToString().Replace(",", "\"") + ","
                 + Neutral.ToString().Replace(",", "\"") + ","
                 + Service.ToString().Replace(",", "\"") + ","
                 + Shield.ToString().Replace(",", "\"") + ","
-                + Sort.ToString().Replace(",", "\"") + ","
-                + PRIMAXOT.ToString().Replace(",", "\"") + ","
-                + SECMAXOT.ToString().Replace(",", "\"") + ","
-                + NEUMAXOT.ToString().Replace(",", "\"") + ","
-                + SERMAXOT.ToString().Replace(",", "\"") + ","
-                + SHIMAXOT.ToString().Replace(",", "\"") + ","
-                + RBS.ToString().Replace(",", "\"") + ","
-                + Company.ToString().Replace(",", "\"") + ","
+                + Sort.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + PRIMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + SECMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + NEUMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + SERMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + SHIMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + RBS.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + Company?.ToString().Replace(",", "\"") + ","
                 + Multiplex.ToString().Replace(",", "\"") + ","
                 + SpacerCable.ToString().Replace(",", "\"") + ","
                 + SpacerMessenger.ToString().Replace(",", "\"") + ","
                 + AerialCable.ToString().Replace(",", "\"") + ","
-                + SpacerPhaseMAXOT.ToString().Replace(",", "\"") + ","
-                + SpacerMessengerMAXOT.ToString().Replace(",", "\"") + ","
-                + AerialMAXOT.ToString().Replace(",", "\"") + ","
+                + SpacerPhaseMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + SpacerMessengerMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + AerialMAXOT.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
                 + BeforeAndAfter.ToString().Replace(",", "\"") + ",";
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using SQLite;
 using Xamarin.Forms;
@@ -144,19 +145,20 @@ namespace RalreLia.Models
         public override string ToString()
         {
             // Every field has commas swapped for double quotes so the value cannot split the CSV
-            // line; the line ends with a trailing comma.
+            // line; numbers are written with a '.' whatever the device culture. The line ends with
+            // a trailing comma.
             return Id.ToString().Replace(",", "\"") + ","
-                + ConductorReference.ToString().Replace(",", "\"") + ","
+                + ConductorReference.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
                 + LoadingZone.ToString().Replace(",", "\"") + ","
-                + RulingSpan.ToString().Replace(",", "\"") + ","
-                + Temperature.ToString().Replace(",", "\"") + ","
-                + InitialSag.ToString().Replace(",", "\"") + ","
-                + InitialTension.ToString().Replace(",", "\"") + ","
-                + FinalSag.ToString().Replace(",", "\"") + ","
-                + FinalTension.ToString().Replace(",", "\"") + ","
-                + String.Format("{0:0.00}", Ice).Replace(",", "\"") + ","
-                + String.Format("{0:0.00}", Wind).Replace(",", "\"") + ","
-                + String.Format("{0:0.00}", K).Replace(",", "\"") + ","
+                + RulingSpan.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + Temperature.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + InitialSag.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + InitialTension.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + FinalSag.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + FinalTension.ToString(CultureInfo.InvariantCulture).Replace(",", "\"") + ","
+                + String.Format(CultureInfo.InvariantCulture, "{0:0.00}", Ice).Replace(",", "\"") + ","
+                + String.Format(CultureInfo.InvariantCulture, "{0:0.00}", Wind).Replace(",", "\"") + ","
+                + String.Format(CultureInfo.InvariantCulture, "{0:0.00}", K).Replace(",", "\"") + ","
                 + BeforeAttachment.ToString().Replace(",", "\"") + ","
                 + AfterAttachment.ToString().Replace(",", "\"") + ","
                 + Standard.ToString().Replace(",", "\"") + ","
