@@ -1,4 +1,4 @@
-// Stands in for the Android head (002_RalreLiaDroid's main activity and its platform services):
+// Stands in for the Android head (RalreLia.Droid's main activity and its platform services):
 // starts Xamarin.Forms' platform and the app, gives the app the phone's services through
 // DependencyService, and hands the screen to the user's typed commands.
 using System;

@@ -19,7 +19,7 @@ namespace Plugin.SimpleAudioPlayer
     }
 }
 
-// The app also imports this namespace (CalculatePage.6); the speaker lives in it.
+// The app also imports this namespace (CalculatePage.Conversions.cs); the speaker lives in it.
 namespace Plugin.SimpleAudioPlayer.Abstractions
 {
     class Speaker : ISimpleAudioPlayer
