@@ -24,7 +24,7 @@ namespace RalreLia.Tests
 
         static JObject SettingsOf(string folder) => JObject.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")));
 
-        // J5: unknown domain, unknown e-mail and wrong password each get the app's message; the right
+        // Unknown domain, unknown e-mail and wrong password each get the app's message; the right
         // password reaches the licence check-out, refused, and the app stays on Sign In.
         [Fact]
         public void SignInShowsEachMessageAndTheLicenceRefusal()
@@ -42,7 +42,7 @@ namespace RalreLia.Tests
             Assert.NotEqual(true, (bool?)SettingsOf(phone.DataFolder)["SignedInSettings"]);
         }
 
-        // J6: OK waits for a matching confirmation; the backend makes the employee and mails its
+        // OK waits for a matching confirmation; the backend makes the employee and mails its
         // password; the same e-mail again gets the app's message.
         [Fact]
         public void RegisterMailsThePasswordAndRefusesARegisteredEmail()
@@ -63,7 +63,7 @@ namespace RalreLia.Tests
             Assert.Contains("alert: Error: Your email is already registered!", phone.Do("tap OKButton"));
         }
 
-        // J7: an unknown e-mail gets the app's message; a known one gets a new password by mail.
+        // An unknown e-mail gets the app's message; a known one gets a new password by mail.
         [Fact]
         public void ForgotPasswordMailsANewPasswordAndRefusesAnUnknownEmail()
         {
@@ -82,7 +82,7 @@ namespace RalreLia.Tests
             Assert.Contains("Your new password is: " + password, backend.Outbox);
         }
 
-        // J8 (behind): a wrong old password is refused, the right one changes it, and signing in
+        // Behind the licence: a wrong old password is refused, the right one changes it, and signing in
         // with the new one reaches the licence refusal.
         [Fact]
         public void ChangePasswordChecksTheOldOneAndTheNewOneSignsIn()
@@ -104,7 +104,7 @@ namespace RalreLia.Tests
             Assert.Contains(Refused, SignIn(again, "lineman@example.com", "Fresh456"));
         }
 
-        // J9 (behind): the licence check is refused, so no confirmation is asked; the stored record
+        // Behind the licence: the licence check is refused, so no confirmation is asked; the stored record
         // is uploaded, the settings are reset and the Sign In page shows. Settings is opened from
         // the toolbar, on top of the main page.
         [Fact]
@@ -128,7 +128,7 @@ namespace RalreLia.Tests
             Assert.Equal("", (string)settings["CompanyNameSettings"]);
         }
 
-        // J35: opening the record search map without a GPS fix makes MapPage catch the timeout of
+        // Opening the record search map without a GPS fix makes MapPage catch the timeout of
         // its own location look-up; the report lands in the backend's log.
         [Fact]
         public void AnExceptionCaughtOnAPageIsLoggedByTheBackend()

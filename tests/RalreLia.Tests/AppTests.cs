@@ -33,7 +33,7 @@ namespace RalreLia.Tests
             }
         }
 
-        // J2: each side-menu entry opens its page; Record Search is listed for managers only.
+        // Each side-menu entry opens its page; Record Search is listed for managers only.
         [Fact]
         public void SideMenuOpensEachPageAndRecordSearchForManagersOnly()
         {
@@ -50,7 +50,7 @@ namespace RalreLia.Tests
             Assert.Contains("=== Record Search (RecordSearchPage) ===", manager.Do("menu Record Search"));
         }
 
-        // J2: the side menu's list follows the manager flag when the daily sync asks it to.
+        // The side menu's list follows the manager flag when the daily sync asks it to.
         [Fact]
         public void MenuListSwapsWithTheManagerFlag()
         {
@@ -66,7 +66,7 @@ namespace RalreLia.Tests
             }
         }
 
-        // J3: About shows the app's name and version, and each link opens its URI.
+        // About shows the app's name and version, and each link opens its URI.
         [Fact]
         public void AboutShowsNameAndVersionAndEachLinkOpensItsUri()
         {
@@ -81,7 +81,7 @@ namespace RalreLia.Tests
                 Assert.Contains("open: " + uri + "\n", phone.Do("tap " + label).Replace("\r", ""));
         }
 
-        // J4: a newer store version shows the alert, whose OK opens the store and closes the app; the
+        // A newer store version shows the alert, whose OK opens the store and closes the app; the
         // same version lets the app run and sets VersionCheck false.
         [Theory]
         [InlineData("2.2.4.0", true)]
@@ -103,7 +103,7 @@ namespace RalreLia.Tests
             }
         }
 
-        // The rule of J4: 1 = first newer, 2 = second newer, 3 = the compared parts equal (only as
+        // The version rule: 1 = first newer, 2 = second newer, 3 = the compared parts equal (only as
         // many parts as the shorter has), 0 = a part that is not a number (an empty store version).
         [Theory]
         [InlineData("2.2.3.3", "2.2.4.0", 2)]
@@ -118,7 +118,7 @@ namespace RalreLia.Tests
             Assert.Equal(expected, MainPage.CompareVersions(version1, version2));
         }
 
-        // J10: Settings > Update (here Settings opened from the toolbar) checks the licence first;
+        // Settings > Update (here Settings opened from the toolbar) checks the licence first;
         // the refusal signs the user out and shows the Sign In page.
         [Fact]
         public void UpdateButtonLicenceRefusalSignsOut()
@@ -131,7 +131,7 @@ namespace RalreLia.Tests
             Assert.False((bool)Kept(phone)["SignedInSettings"]);
         }
 
-        // J10 behind the licence: the download fills the local tables, a second run finds them up
+        // Behind the licence: the download fills the local tables, a second run finds them up
         // to date, and a table changed on the backend is picked up.
         [Fact]
         public async Task UpdateLocalDatabaseFillsThenIsUpToDateThenPicksUpAChange()
@@ -151,7 +151,7 @@ namespace RalreLia.Tests
             Assert.Equal(1000f, database.ExecuteSqlStatementOnSagTension("Select * From Sag_Tension Where Id = 1").Single().InitialTension);
         }
 
-        // J10 behind the licence for a company named with a '#', on a phone without a GPS fix:
+        // Behind the licence for a company named with a '#', on a phone without a GPS fix:
         // the hash is read without the position and both tables are downloaded.
         [Fact]
         public async Task UpdateLocalDatabaseWithoutAFixForACompanyNamedWithAHash()
@@ -168,7 +168,7 @@ namespace RalreLia.Tests
             Assert.Equal(pud.Data["companies"][0]["sagTension"].Count(), database.ExecuteSqlStatementOnSagTension("Select * From Sag_Tension").Count);
         }
 
-        // J10 behind the licence with the service unreachable: the update fails and the local
+        // Behind the licence with the service unreachable: the update fails and the local
         // tables keep their rows.
         [Fact]
         public async Task UpdateLocalDatabaseWithTheServiceDownKeepsTheTables()
@@ -181,7 +181,7 @@ namespace RalreLia.Tests
             Assert.Equal(4, database.ExecuteSqlStatementOnConductor("Select * From Conductor").Count);
         }
 
-        // J11: the Sag & Tension page syncs on appearing when the check-in date is past or a hash
+        // The Sag & Tension page syncs on appearing when the check-in date is past or a hash
         // is empty; the licence check refuses and signs out. Checked in today with both hashes,
         // the sync is skipped.
         [Theory]
@@ -205,7 +205,7 @@ namespace RalreLia.Tests
                 Assert.Contains("=== Sag & Tension (CalculatePage) ===", phone.Screen);
         }
 
-        // J11 behind the licence: what the sync reads from the backend (database units, change-
+        // Behind the licence: what the sync reads from the backend (database units, change-
         // password and manager flags, tolerances) and the upload of the stored records, in
         // batches of three.
         [Fact]
@@ -237,7 +237,7 @@ namespace RalreLia.Tests
             Assert.All(stored, r => Assert.Equal(Behind.Lineman, (string)r["UserEmail"]));
         }
 
-        // J12: the settings are kept and reach the Sag & Tension page: the auto-conversion
+        // The settings are kept and reach the Sag & Tension page: the auto-conversion
         // threshold and decimal places shape the sag, the return waves add a wave time; Reset
         // Settings puts the defaults back and Delete Records empties the local records.
         [Fact]
@@ -300,7 +300,7 @@ namespace RalreLia.Tests
             Assert.Equal((0, 2, 12), ((int)kept["AutoConversionInchesSettings"], (int)kept["SagTensionDecimalPlacesSettings"], (int)kept["ReturnWavesSettings"]));
         }
 
-        // J12 with both standards in the local tables and custom database units: the page asks
+        // With both standards in the local tables and custom database units: the page asks
         // once, the NESC/GO-95 switches take turns and set the loading districts, and custom ruling
         // spans swap the picker for an entry.
         [Fact]

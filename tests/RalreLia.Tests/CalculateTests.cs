@@ -42,7 +42,7 @@ namespace RalreLia.Tests
             Assert.Contains("Entry TargetTensionResult \"" + tension + "\"", screen);
         }
 
-        // J13: an exact row, a temperature between rows (30 F: sag 0.865 ft = 10.4 in, tension
+        // An exact row, a temperature between rows (30 F: sag 0.865 ft = 10.4 in, tension
         // 854.5), a shorter target span (0.865 x (150/200)^2 = 0.487 ft = 5.8 in) and a
         // temperature below the table.
         [Fact]
@@ -139,7 +139,7 @@ namespace RalreLia.Tests
             Shows(phone.Do("tap CalculateButton"), "1.62'", "754 lbs");
         }
 
-        // J14: the line filter page narrows the conductor list; it keeps at least one type on.
+        // The line filter page narrows the conductor list; it keeps at least one type on.
         [Fact]
         public void ConductorFilterNarrowsTheListAndKeepsOneTypeOn()
         {
@@ -155,7 +155,7 @@ namespace RalreLia.Tests
             Assert.Contains("alert: Error: Please select at least one type of conductor!", phone.Do("tap ApplyButton"));
         }
 
-        // J15: the nearest weather station to the phone's position gives the temperature, cut to
+        // The nearest weather station to the phone's position gives the temperature, cut to
         // whole degrees.
         [Fact]
         public void LocationButtonFillsTheNearestStationsTemperature()
@@ -165,7 +165,7 @@ namespace RalreLia.Tests
             Assert.Contains("Entry TemperatureEntry \"71\"", phone.Do("tap Location"));
         }
 
-        // J16: each prompt shows the logged value in its unit; the dedicated prompts cap it, and a
+        // Each prompt shows the logged value in its unit; the dedicated prompts cap it, and a
         // negative or non-numeric answer is asked again.
         [Fact]
         public void LoggedValuesShowInTheirUnitsCappedAndReasked()
@@ -190,7 +190,7 @@ namespace RalreLia.Tests
             Assert.Contains("Button SaveButton \"Save\"\n", screen);
         }
 
-        // J17: 800 lbs is outside 745 +/- 5%; 760 is inside it but outside the tension at the
+        // 800 lbs is outside 745 +/- 5%; 760 is inside it but outside the tension at the
         // weather station's 68 F (745 - 176 x 8/60 = 721.5 +/- 5%). The record keeps the
         // position, that temperature, the targets and the quantities derived from 760 lbs
         // (sag 0.1452 x 200^2 / (8 x 760) = 0.955 ft, 3 return waves 2.923 s).
@@ -227,7 +227,7 @@ namespace RalreLia.Tests
             Assert.Equal((760.0, 0.955, 2.923), (record.InstalledTension, Math.Round(record.InstalledSag, 3), Math.Round(record.InstalledWaveTime, 3)));
         }
 
-        // J17 offline on a new day (no check-in): each time the page appears again, its saves
+        // Offline on a new day (no check-in): each time the page appears again, its saves
         // keep record ids of their own.
         [Fact]
         public void OfflineSavesOnANewDayKeepTheirOwnRecordIds()

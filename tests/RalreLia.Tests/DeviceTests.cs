@@ -84,7 +84,7 @@ namespace RalreLia.Tests
             phone.Do("type TemperatureEntry 60");
         }
 
-        // J20: the Devices page lists the dynamometers in range (Laird or Dillon only); when none
+        // The Devices page lists the dynamometers in range (Laird or Dillon only); when none
         // was found the user may stop, and the Scan button scans again.
         [Fact]
         public void DevicesPageListsDynamometersAndScanButtonScansAgain()
@@ -101,7 +101,7 @@ namespace RalreLia.Tests
             Assert.DoesNotContain("Headset", screen);
         }
 
-        // J21: a tap connects (connected rows first), at most four; on connect the device's firmware,
+        // A tap connects (connected rows first), at most four; on connect the device's firmware,
         // serial, capacity and calibration date are kept; a tap on a connected row disconnects.
         [Fact]
         public void TappingRowsConnectsUpToFourKeepsPropertiesAndDisconnects()
@@ -129,7 +129,7 @@ namespace RalreLia.Tests
             Assert.DoesNotContain(first + "\" | ConnectedLabel", screen);
         }
 
-        // J22: the conductor category picked for a device from the action sheet is kept; a sheet
+        // The conductor category picked for a device from the action sheet is kept; a sheet
         // left open past the list's timed reload leaves the timed reload going, which scans again.
         [Fact]
         public void CategoryPickedOnDevicesPageIsKept()
@@ -146,7 +146,7 @@ namespace RalreLia.Tests
             Assert.Equal("Neutral", Stored(phone).Single(d => d.Name == "Laird-0000002").Nickname);
         }
 
-        // J18: after a calculation each connected device's live tension shows in its entry and
+        // After a calculation each connected device's live tension shows in its entry and
         // follows the force; over target plus tolerance the entry is red; the speaker button turns
         // the guidance on and mutes it.
         [Fact]
@@ -168,7 +168,7 @@ namespace RalreLia.Tests
             Assert.DoesNotContain("sound:", phone.Do("show"));
         }
 
-        // J19: tapping a device's label on Sag & Tension sets its category from the action sheet;
+        // Tapping a device's label on Sag & Tension sets its category from the action sheet;
         // the devices are then shown in category order.
         [Fact]
         public void TappingLiveTensionLabelSetsCategory()

@@ -8,7 +8,7 @@ namespace RalreLia.Tests
 {
     public class EngineeringTests
     {
-        // J23: the blow-out case's stored row (1/0 ACSR Raven, Heavy, ruling span 200, 60°F, wind 6):
+        // The blow-out case's stored row (1/0 ACSR Raven, Heavy, ruling span 200, 60°F, wind 6):
         // final tension 790, final sag 1.56' (18.7''), scaled to a 180' span 1.56 x 0.81 = 1.26'
         // (15.2''), blown out sideways by sin(atan(6 x 0.398 / 12 / 0.1452)) x 1.26' = 1.02' (12.2'').
         [Fact]
@@ -28,7 +28,7 @@ namespace RalreLia.Tests
             Assert.Contains("Entry BlowOutSagHorizontalEntry \"12''\"", screen);
         }
 
-        // J24: 3 x (6.76' x (250/300)^2) = 4.69' at the middle of a 250' span, 4k x (s - x) / s^2
+        // 3 x (6.76' x (250/300)^2) = 4.69' at the middle of a 250' span, 4k x (s - x) / s^2
         // elsewhere, read at whatever point the slider and the arrows leave it.
         [Fact]
         public void SliderAndArrowsShowTheSagAtThatPointOfTheTargetSpan()
@@ -132,7 +132,7 @@ namespace RalreLia.Tests
             Assert.Contains("Entry RulingSpanSagEntry \"24''\"", phone.Screen);
         }
 
-        // J25: sqrt((300^3 + 400^3 + 500^3) / 1200) = 424.3; without the last one typed, 360.6.
+        // The ruling span is sqrt((300^3 + 400^3 + 500^3) / 1200) = 424.3; without the last one typed, 360.6.
         [Fact]
         public void RulingSpanFollowsTheTypedSpansRemoveAndReset()
         {

@@ -98,7 +98,7 @@ namespace RalreLia.Tests
         static string Found(Phone phone) => string.Join(" ", XDocument.Load(Path.Combine(phone.DataFolder, "Downloads", "RalreLiaRecords.kml"))
             .Descendants(Kml + "Placemark").Select(p => (string)p.Element(Kml + "name")).OrderBy(n => n));
 
-        // J26, J27: the arrows and a typed number move through the records; a confirmed delete
+        // The arrows and a typed number move through the records; a confirmed delete
         // removes the one shown, for good, and with none shown there is nothing to delete.
         [Fact]
         public void BrowseAndDeleteLocalRecords()
@@ -128,7 +128,7 @@ namespace RalreLia.Tests
             Assert.DoesNotContain("Pole 7 to 8", phone.Do("tap >|"));
         }
 
-        // J28: Redo puts the record's inputs back on Sag & Tension and takes the record out.
+        // Redo puts the record's inputs back on Sag & Tension and takes the record out.
         [Fact]
         public void RedoPutsInputsBackOnSagAndTension()
         {
@@ -143,7 +143,7 @@ namespace RalreLia.Tests
             Assert.Equal("2", Shown(phone.Do("menu Records"), "RecordCountLabel"));
         }
 
-        // J29: Send writes the text file (a header over one line per record, column for column)
+        // Send writes the text file (a header over one line per record, column for column)
         // and the JSON file, and hands both to the mail app.
         [Fact]
         public void SendMailsTextAndJsonFiles()
@@ -168,7 +168,7 @@ namespace RalreLia.Tests
             Assert.Equal(new[] { "Pole 1 to 2", "Pole 7 to 8", "Span 9" }, json.Select(r => (string)r["WorkPoint"]));
         }
 
-        // J30: the location button opens the shown record's position in the maps app.
+        // The location button opens the shown record's position in the maps app.
         [Fact]
         public void LocationOpensRecordPositionInMaps()
         {
@@ -178,7 +178,7 @@ namespace RalreLia.Tests
             Assert.Contains("maps app opens: 40.0021, -83.0015 at 40.0021, -83.0015", phone.Do("tap Location"));
         }
 
-        // J31: the KML export holds a placemark per record, with its data and a "lon,lat" point
+        // The KML export holds a placemark per record, with its data and a "lon,lat" point
         // (also on a phone with decimal commas), and is handed to Google Earth.
         [Theory]
         [InlineData(null)]
@@ -195,7 +195,7 @@ namespace RalreLia.Tests
                 placemarks.Select(p => p.Element(Kml + "Point").Element(Kml + "coordinates").Value));
         }
 
-        // J32: the map opens on my location, a tap and the radius prompt set the point and radius,
+        // The map opens on my location, a tap and the radius prompt set the point and radius,
         // the server's records within it are pinned and counted, and both go back to the search
         // without an error report.
         [Fact]
@@ -217,7 +217,7 @@ namespace RalreLia.Tests
             Assert.Equal("1", Shown(screen, "RadiusEntry"));
         }
 
-        // J33: Query with each filter alone saves the server's KML answer in Downloads; none found
+        // Query with each filter alone saves the server's KML answer in Downloads; none found
         // gives the "no records" message; the filters come back on the next visit.
         [Fact]
         public void QueryEachFilterSavesKmlToDownloads()
@@ -274,7 +274,7 @@ namespace RalreLia.Tests
             Assert.Equal("no such note", Shown(screen, "NotesEntry"));
         }
 
-        // J33 on a phone that puts the day before the month: the remembered dates, and the filters
+        // On a phone that puts the day before the month: the remembered dates, and the filters
         // after them, come back.
         [Fact]
         public void FiltersComeBackOnDayFirstPhone()
@@ -288,7 +288,7 @@ namespace RalreLia.Tests
             Assert.Contains("Switch LocationSwitch on", screen);
         }
 
-        // J32-J34 when the connection drops during a request: the app keeps running, shows the form
+        // When the connection drops during a request: the app keeps running, shows the form
         // again and takes the next request.
         [Fact]
         public void RecordSearchSurvivesDroppedConnections()
@@ -329,7 +329,7 @@ namespace RalreLia.Tests
             finally { server.Stop(); }
         }
 
-        // J34: Email has the backend mail the records matching the filters to the manager.
+        // Email has the backend mail the records matching the filters to the manager.
         [Fact]
         public void EmailSendsMatchingRecordsToManager()
         {

@@ -4,7 +4,7 @@ namespace RalreLia.Tests
 {
     public class StartTests
     {
-        // J1: with no signed-in state the app starts on the Sign In page, whose button waits for an
+        // With no signed-in state the app starts on the Sign In page, whose button waits for an
         // e-mail with '@' and '.' and a password.
         [Fact]
         public void SignedOutStartShowsSignInThatWaitsForEmailAndPassword()
