@@ -82,7 +82,6 @@ namespace RalreLia.Models
             }
             catch (Exception ex)
             {
-                string test = ex.Message;
             }
 
         }
@@ -129,7 +128,7 @@ namespace RalreLia.Models
 
             // A failed permission check or hash call reaches the caller, as a failed sag-tension
             // hash call below does, so no reload runs on a hash that was never read.
-            string storedConductorHash = "";
+            string serverConductorHash = "";
 
             try
             {
@@ -152,7 +151,7 @@ namespace RalreLia.Models
                             var position = await locator.GetPositionAsync(TimeSpan.FromMilliseconds(timeTry));
                             tryLocation = false;
 
-                            storedConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings,App.UUID, RalreLia.Helpers.Settings.VersionSettings, position.Latitude, position.Longitude);
+                            serverConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings,App.UUID, RalreLia.Helpers.Settings.VersionSettings, position.Latitude, position.Longitude);
 
                         }
                         catch (Exception ex) when (tryLocation)
@@ -163,14 +162,14 @@ namespace RalreLia.Models
                             if (timeTry > 10000)
                             {
                                 tryLocation = false;
-                                storedConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.VersionSettings);
+                                serverConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.VersionSettings);
                             }
                         }
                     }
                 }
                 else // Get Conductor Hash without location
                 {
-                    storedConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.VersionSettings);
+                    serverConductorHash = client.DotNetConfigTable.GetConductorHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, RalreLia.Helpers.Settings.VersionSettings);
                 }
 
             }
@@ -184,11 +183,11 @@ namespace RalreLia.Models
             // Conductors are replaced before the new hash is stored, so if the reload throws, the
             // old hash stays and the next run tries again. The reload is one transaction, so a
             // failed download rolls the local rows back.
-            if (!RalreLia.Helpers.Settings.ConductorHashByteSettings.Equals(storedConductorHash))
+            if (!RalreLia.Helpers.Settings.ConductorHashByteSettings.Equals(serverConductorHash))
             {
                 updateNeeded = true;
                 connection.RunInTransaction(() => UpdateConductors(progressBar));
-                RalreLia.Helpers.Settings.ConductorHashByteSettings = storedConductorHash;
+                RalreLia.Helpers.Settings.ConductorHashByteSettings = serverConductorHash;
             }
 
 
@@ -196,14 +195,14 @@ namespace RalreLia.Models
 
             // This call is outside the try block, so a network failure here propagates to the
             // caller.
-            string storedSagTensionHash = client.DotNetConfigTable.GetSagTensionHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID);
-            if (!RalreLia.Helpers.Settings.SagTensionHashByteSettings.Equals(storedSagTensionHash))
+            string serverSagTensionHash = client.DotNetConfigTable.GetSagTensionHashByte(RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID);
+            if (!RalreLia.Helpers.Settings.SagTensionHashByteSettings.Equals(serverSagTensionHash))
             {
                 updateNeeded = true;
                 // Runs after the conductor refresh, because it walks the conductor rows now in the
                 // local table; like that refresh it is one transaction.
                 connection.RunInTransaction(() => UpdateSagTension(progressBar));
-                RalreLia.Helpers.Settings.SagTensionHashByteSettings = storedSagTensionHash;
+                RalreLia.Helpers.Settings.SagTensionHashByteSettings = serverSagTensionHash;
             }
 
             Device.BeginInvokeOnMainThread(() =>
@@ -252,7 +251,7 @@ namespace RalreLia.Models
             ExecuteSqlStatementOnSagTension(sqlDeleteExisting);
 
             string sql = "Select * From Conductor";  // Checks each conductor
-            IList<Conductor> localConductors = (IList<Conductor>)ExecuteSqlStatementOnConductor(sql);
+            IList<Conductor> localConductors = ExecuteSqlStatementOnConductor(sql);
             // Spreads 70% of the bar across the conductors, e.g. 10 conductors advance it 0.07
             // each. Zero conductors gives infinity, but the loop never runs.
             double progressDivided = .7 / localConductors.Count;
@@ -265,7 +264,7 @@ namespace RalreLia.Models
                     progressBar.ProgressTo(progressBar.Progress + progressDivided, 100, Easing.CubicInOut);
                 });
                 string localSql = "Select * from Sag_Tension Where ConductorReference = " + conductor.Reference.ToString();
-                IList<Sag_Tension> localSagTension = (IList<Sag_Tension>)ExecuteSqlStatementOnSagTension(localSql);
+                IList<Sag_Tension> localSagTension = ExecuteSqlStatementOnSagTension(localSql);
                 IList<Sag_Tension> externalSagTension = DotNetSagTensionExtensions.GetSagTensionByConductorId(client.DotNetSagTension, RalreLia.Helpers.Settings.CompanyNameSettings, App.UUID, (int)conductor.Reference);
                 bool updateConductor = false;
                 // A different row count is enough to replace the tables without hashing.
@@ -297,9 +296,9 @@ namespace RalreLia.Models
                 {
                     // Only this conductor's rows are replaced, and the new rows go in as one
                     // transaction.
-                    string sqlNotHashed = "Delete from Sag_Tension Where ConductorReference = " + conductor.Reference.ToString();
+                    string sqlDeleteConductorRows = "Delete from Sag_Tension Where ConductorReference = " + conductor.Reference.ToString();
 
-                    ExecuteSqlStatementOnSagTension(sqlNotHashed);
+                    ExecuteSqlStatementOnSagTension(sqlDeleteConductorRows);
 
                     connection.InsertAll(externalSagTension, true);
                 }
@@ -450,7 +449,7 @@ namespace RalreLia.Models
         public bool CheckStandards(int standardsCode)
         {
             string sql = "Select * From Sag_Tension Where Standard = " + standardsCode.ToString();
-            if (((IList<Sag_Tension>)ExecuteSqlStatementOnSagTension(sql)).Count > 0)
+            if (ExecuteSqlStatementOnSagTension(sql).Count > 0)
             {
                 return true;
             }
@@ -462,7 +461,7 @@ namespace RalreLia.Models
             // Only ConductorReference is selected, so the other fields of each returned row keep
             // their defaults.
             string sql = "Select Distinct ConductorReference from Sag_Tension Where Standard = " + standardsCode.ToString() + " Order by ConductorReference";
-            IList<Sag_Tension> dtos = (IList<Sag_Tension>)ExecuteSqlStatementOnSagTension(sql);
+            IList<Sag_Tension> dtos = ExecuteSqlStatementOnSagTension(sql);
             List<float> refs = new List<float>();
             for (int i = 0; i < dtos.Count; i++)
             {

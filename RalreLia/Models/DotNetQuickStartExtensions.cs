@@ -19,7 +19,7 @@ namespace RalreLia.Models
             /// <param name='id'>
             /// Required.
             /// </param>
-            public static object GetConductorByIdById(this IDotNetQuickStart operations, int id)
+            public static object GetConductorById(this IDotNetQuickStart operations, int id)
             {
                 // The async call is started on the thread pool and then waited on, so the blocking
                 // wait never holds the caller's synchronisation context that the call would need

@@ -439,11 +439,11 @@ namespace RalreLia.Models
                     // If the device gives no serial number and at least one device is counted as
                     // connected, the part of the device name after the first '-' is used. For
                     // example, "Dyno-0001299" gives "0001299".
-                    bool check = String.IsNullOrEmpty(dynoSerialNumber);
-                    if(check) {
-                        check = (await RalreLia.Views.DevicesPage.CountEnumerator(adapter.GetConnectedDevices()) > 0);
+                    bool takeSerialFromName = String.IsNullOrEmpty(dynoSerialNumber);
+                    if(takeSerialFromName) {
+                        takeSerialFromName = (await RalreLia.Views.DevicesPage.CountEnumerator(adapter.GetConnectedDevices()) > 0);
                     }
-                    if (check && Dyno.Name != null && Dyno.Name.Contains("-"))
+                    if (takeSerialFromName && Dyno.Name != null && Dyno.Name.Contains("-"))
                     {
                         dynoSerialNumber = Dyno.Name.Split('-')[1];
                         btDevice.SerialNumber = dynoSerialNumber;
@@ -987,10 +987,10 @@ namespace RalreLia.Models
             List<byte> bytes = new List<byte>();
             for (int i = 0; i < command.Length; i++)
             {
-                byte[] currentByte = AddLineFeedAndCarriageReturn(System.Text.Encoding.Unicode.GetBytes(command[i].ToString()));
-                for (int j = 0; j < currentByte.Length; j++)
+                byte[] frame = AddLineFeedAndCarriageReturn(System.Text.Encoding.Unicode.GetBytes(command[i].ToString()));
+                for (int j = 0; j < frame.Length; j++)
                 {
-                    bytes.Add(currentByte[j]);
+                    bytes.Add(frame[j]);
                 }
             }
             return bytes.ToArray();

@@ -17,36 +17,33 @@ namespace RalreLia.Models
     {
         public static int DeserializeEmployeeId(JToken inputObject) {
             
-            JToken obj = inputObject as JToken;
+            JToken obj = inputObject;
             if (obj != null && obj.Type != JTokenType.Null) {
-                int result = (int) obj;
-                return result;
+                return (int) obj;
             }
             return -1;
         }
         
         public static bool DeserializeBoolean(JToken inputObject) {
             
-            JToken obj = inputObject as JToken;
+            JToken obj = inputObject;
             if (obj != null && obj.Type != JTokenType.Null) {
-                bool result = (bool) obj;
-                return result;
+                return (bool) obj;
             }
             return false;
         }
 
         public static string DeserializeString(JToken inputObject) {
-            JToken obj = inputObject as JToken;
+            JToken obj = inputObject;
             if (obj != null && obj.Type != JTokenType.Null) {
-                var result = obj.ToString();
-                return result;
+                return obj.ToString();
             }
             return "";
         }
         
         public static ChangePassword_Manager DeserializeChangePassword_Manager(JToken inputObject) {
             
-            JToken obj = inputObject as JToken;
+            JToken obj = inputObject;
             if (obj != null && obj.Type != JTokenType.Null) {
                 var result = new ChangePassword_Manager();
                 result.DeserializeJson(obj);

@@ -640,14 +640,14 @@ namespace RalreLia.Models
             var strAllRecords = ConvertToSettingsString(records);
             var success = true;
             var strRecordsToSend = "";
-            // Empty entries are dropped, so records1[i] lines up with records[i] only while no
+            // Empty entries are dropped, so recordLines[i] lines up with records[i] only while no
             // record turns into an empty line. The loop bound is records.Count, not
-            // records1.Length.
-            var records1 = strAllRecords.Split(new string[] { "%%%" }, StringSplitOptions.RemoveEmptyEntries);
+            // recordLines.Length.
+            var recordLines = strAllRecords.Split(new string[] { "%%%" }, StringSplitOptions.RemoveEmptyEntries);
             var recordCounter = 0;
             for (var i = 0; i < records.Count; i++)
             {
-                strRecordsToSend += records1[i] + "%%%";
+                strRecordsToSend += recordLines[i] + "%%%";
                 recordCounter++;
                 // A batch is sent when it reaches recordsPerSend, or at the last record so a
                 // partial final batch is not lost.

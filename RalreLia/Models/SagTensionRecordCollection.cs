@@ -20,9 +20,7 @@ namespace RalreLia.Models
         {
             if (inputObject != null && inputObject.Type != JTokenType.Null)
             {
-                var returnValue = inputObject as JToken;
-
-                return new BooleanMessage(returnValue.Value<bool>("Success"), returnValue.Value<string>("Message"));
+                return new BooleanMessage(inputObject.Value<bool>("Success"), inputObject.Value<string>("Message"));
             }
 
             return new BooleanMessage()
