@@ -56,18 +56,18 @@ namespace RalreLia.Views
         private string TrimNickname(string nickname)
         {
             var toReturn = "";
-            var toggle = false;
+            var matched = false;
             string[] abbreviations = { "Spacer", "Primary", "Secondary", "Service" };
             for (var i = 0; i < abbreviations.Length; i++)
             {
                 if (nickname.Contains(abbreviations[i]))
                 {
                     toReturn = nickname.Substring(nickname.IndexOf(abbreviations[i]) + abbreviations[i].Length + 1);
-                    toggle = true;
+                    matched = true;
                 }
             }
 
-            return !toggle ? nickname : toReturn;
+            return !matched ? nickname : toReturn;
         }
 
         protected override bool OnBackButtonPressed()
@@ -465,17 +465,17 @@ namespace RalreLia.Views
                 }
 
                 //Query the local tables so that schema mismatches surface here
-                var trash1 = databaseConnection.ExecuteSqlStatementOnConductor("Select * from Conductor");
+                databaseConnection.ExecuteSqlStatementOnConductor("Select * from Conductor");
                 // Naming every column in a WHERE clause makes SQLite reject the query when any one
                 // of them is absent; the returned rows are never used. Each column list here has
                 // to match its table's model, or the rebuild in the catch block is triggered.
-                var trash2 = databaseConnection.ExecuteSqlStatementOnConductor("Select * from Conductor Where Reference = 0 AND Description = '' AND Weight = 0 AND Diameter = 0 AND PrimaryLine = 0 AND SecondaryLine = 0 AND Neutral = 0 AND Service = 0 AND Shield = 0 AND Sort = 0 AND PRIMAXOT = 0 AND SECMAXOT = 0 AND NEUMAXOT = 0 AND SERMAXOT = 0 AND SHIMAXOT = 0 AND RBS = 0 AND Company = '' AND Multiplex = 0 AND SpacerCable = 0 AND SpacerMessenger = 0 AND AerialCable = 0 AND SpacerPhaseMAXOT = 0 AND SpacerMessengerMAXOT = 0 AND AerialMAXOT = 0 AND BeforeAndAfter = 0");
-                var trash3 = databaseConnection.ExecuteSqlStatementOnSagTension("Select * from Sag_Tension");
-                var trash4 = databaseConnection.ExecuteSqlStatementOnSagTension("Select * from Sag_Tension Where Id = 0 AND ConductorReference = 0 AND LoadingZone = '' AND RulingSpan = 0 AND Temperature = 0 AND InitialSag = 0 AND InitialTension = 0 AND FinalSag = 0 AND FinalTension = 0 AND Ice = 0 AND Wind = 0 AND K = 0 AND BeforeAttachment = 0 AND AfterAttachment = 0 AND Standard = 0");
-                var trash5 = databaseConnection.ExecuteSqlStatementOnBluetoothDevice("Select * from BluetoothDevice");
-                var trash6 = databaseConnection.ExecuteSqlStatementOnBluetoothDevice("Select * from BluetoothDevice Where Id = '' AND Name = '' AND IdNumber = 0 AND Connected = 0 AND Disconnected = 0 AND Nickname = '' AND Firmware = '' AND LoadLimit = 0 AND SerialNumber = '' AND CalibrationDate = ''");
-                var trash7 = databaseConnection.ExecuteSqlStatementOnSagTensionRecord("Select * from SagTensionRecord");
-                var trash8 = databaseConnection.ExecuteSqlStatementOnSagTensionRecord("Select * from SagTensionRecord Where ID = '' AND IDNumber = 0 AND Time = '' AND Date = '' AND Conductor = '' AND ConductorCategory = '' AND RulingSpan = 0 AND TargetSpan = 0 AND SpanUnits = '' AND NESCLoadingDistrict = '' AND LoadingDistrictStandard = '' AND SagCondition = '' AND DesignTemp = 0 AND InstalledTemp = 0 AND TempUnits = '' AND WorkPoint = '' AND TargetTension = 0 AND InstalledTension = 0 AND TensionUnits = '' AND TargetSag = 0 AND InstalledSag = 0 AND SagUnits = '' AND TargetWaveTime = 0 AND ReturnWaveCount = 0 AND InstalledWaveTime = 0 AND WaveTimeUnits = '' AND InstalledValue = '' AND InstalledValueSource = '' AND Latitude = 0 AND Longitude = 0 AND UserEmail = '' AND UIDeviceId = '' AND DeviceName = '' AND DynoSerialNumber = '' AND FirmwareVersion = '' AND DynoLoadLimit = 0 AND CalibrationDueDate = '' AND AppVersion = '' AND RecordVersion = 0");
+                databaseConnection.ExecuteSqlStatementOnConductor("Select * from Conductor Where Reference = 0 AND Description = '' AND Weight = 0 AND Diameter = 0 AND PrimaryLine = 0 AND SecondaryLine = 0 AND Neutral = 0 AND Service = 0 AND Shield = 0 AND Sort = 0 AND PRIMAXOT = 0 AND SECMAXOT = 0 AND NEUMAXOT = 0 AND SERMAXOT = 0 AND SHIMAXOT = 0 AND RBS = 0 AND Company = '' AND Multiplex = 0 AND SpacerCable = 0 AND SpacerMessenger = 0 AND AerialCable = 0 AND SpacerPhaseMAXOT = 0 AND SpacerMessengerMAXOT = 0 AND AerialMAXOT = 0 AND BeforeAndAfter = 0");
+                databaseConnection.ExecuteSqlStatementOnSagTension("Select * from Sag_Tension");
+                databaseConnection.ExecuteSqlStatementOnSagTension("Select * from Sag_Tension Where Id = 0 AND ConductorReference = 0 AND LoadingZone = '' AND RulingSpan = 0 AND Temperature = 0 AND InitialSag = 0 AND InitialTension = 0 AND FinalSag = 0 AND FinalTension = 0 AND Ice = 0 AND Wind = 0 AND K = 0 AND BeforeAttachment = 0 AND AfterAttachment = 0 AND Standard = 0");
+                databaseConnection.ExecuteSqlStatementOnBluetoothDevice("Select * from BluetoothDevice");
+                databaseConnection.ExecuteSqlStatementOnBluetoothDevice("Select * from BluetoothDevice Where Id = '' AND Name = '' AND IdNumber = 0 AND Connected = 0 AND Disconnected = 0 AND Nickname = '' AND Firmware = '' AND LoadLimit = 0 AND SerialNumber = '' AND CalibrationDate = ''");
+                databaseConnection.ExecuteSqlStatementOnSagTensionRecord("Select * from SagTensionRecord");
+                databaseConnection.ExecuteSqlStatementOnSagTensionRecord("Select * from SagTensionRecord Where ID = '' AND IDNumber = 0 AND Time = '' AND Date = '' AND Conductor = '' AND ConductorCategory = '' AND RulingSpan = 0 AND TargetSpan = 0 AND SpanUnits = '' AND NESCLoadingDistrict = '' AND LoadingDistrictStandard = '' AND SagCondition = '' AND DesignTemp = 0 AND InstalledTemp = 0 AND TempUnits = '' AND WorkPoint = '' AND TargetTension = 0 AND InstalledTension = 0 AND TensionUnits = '' AND TargetSag = 0 AND InstalledSag = 0 AND SagUnits = '' AND TargetWaveTime = 0 AND ReturnWaveCount = 0 AND InstalledWaveTime = 0 AND WaveTimeUnits = '' AND InstalledValue = '' AND InstalledValueSource = '' AND Latitude = 0 AND Longitude = 0 AND UserEmail = '' AND UIDeviceId = '' AND DeviceName = '' AND DynoSerialNumber = '' AND FirmwareVersion = '' AND DynoLoadLimit = 0 AND CalibrationDueDate = '' AND AppVersion = '' AND RecordVersion = 0");
             }
             catch (Exception ex)
             {

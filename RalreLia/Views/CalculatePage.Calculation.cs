@@ -34,18 +34,18 @@ namespace RalreLia.Views
                 // whether any branch produced both a sag and a tension.
                 double targetTension = double.Epsilon;
 
-                bool IsCustomRulingSpanValid = false;
+                bool isRulingSpanValid = false;
 
                 // Validate RulingSpan...
                 if (!Settings.CustomRulingSpansSettings && RulingSpanPicker.SelectedIndex > -1)
-                    IsCustomRulingSpanValid = true;
-                else if (Settings.CustomRulingSpansSettings && (!string.IsNullOrEmpty(RulingSpanEntry.Text) && int.TryParse(RulingSpanEntry.Text, out int n)))
-                    IsCustomRulingSpanValid = true;
+                    isRulingSpanValid = true;
+                else if (Settings.CustomRulingSpansSettings && (!string.IsNullOrEmpty(RulingSpanEntry.Text) && int.TryParse(RulingSpanEntry.Text, out _)))
+                    isRulingSpanValid = true;
 
                 // Both the ruling span and the temperature must parse before anything is looked
                 // up. The else branch at the bottom builds one message that lists every input that
                 // failed.
-                if (IsCustomRulingSpanValid && int.TryParse(TemperatureEntry.Text, out int temperature))
+                if (isRulingSpanValid && int.TryParse(TemperatureEntry.Text, out int temperature))
                 {
                     // Calculate results...
                     double rulingSpan;
@@ -66,7 +66,7 @@ namespace RalreLia.Views
                     // A blank or non-integer target span falls back to the ruling span. The span
                     // ratio in FindSagWithinRulingSpan is then 1 and the table sag is used
                     // unscaled.
-                    if (int.TryParse(TargetSpanEntry.Text, out int r))
+                    if (int.TryParse(TargetSpanEntry.Text, out _))
                         targetSpanLength = ConvertSpanToDatabaseUnits(Convert.ToDouble(TargetSpanEntry.Text));
                     else
                         targetSpanLength = rulingSpan;
@@ -601,25 +601,25 @@ namespace RalreLia.Views
                 return new List<Sag_Tension>();
 
             // Get min and max temps from list...
-            Sag_Tension upperRow = rows[0];
-            // Seeds: upperRow becomes the coldest row and lowerRow the hottest after the first
+            Sag_Tension lowerRow = rows[0];
+            // Seeds: lowerRow becomes the coldest row and upperRow the hottest after the first
             // pass. The second pass only replaces them with strictly closer rows on the correct
             // side. A side with no candidate keeps its extreme, which callers detect with their
             // range check.
-            Sag_Tension lowerRow = rows[rows.Count - 1];
+            Sag_Tension upperRow = rows[rows.Count - 1];
 
             foreach (Sag_Tension row in rows)
             {
-                if (row.Temperature > lowerRow.Temperature)
-                    lowerRow = row;
-
-                if (row.Temperature < upperRow.Temperature)
+                if (row.Temperature > upperRow.Temperature)
                     upperRow = row;
+
+                if (row.Temperature < lowerRow.Temperature)
+                    lowerRow = row;
             }
 
             //Find the closest two temperatures... 
-            double upperMinimum = Math.Abs(compareValue - upperRow.Temperature);
             double lowerMinimum = Math.Abs(compareValue - lowerRow.Temperature);
+            double upperMinimum = Math.Abs(compareValue - upperRow.Temperature);
 
             foreach (Sag_Tension row in rows)
             {
@@ -630,23 +630,23 @@ namespace RalreLia.Views
                 // strict.
                 if (row.Temperature > compareValue)
                 {
-                    if (diff < lowerMinimum)
-                    {
-                        lowerRow = row;
-                        lowerMinimum = diff;
-                    }
-                }
-                else
-                {
                     if (diff < upperMinimum)
                     {
                         upperRow = row;
                         upperMinimum = diff;
                     }
                 }
+                else
+                {
+                    if (diff < lowerMinimum)
+                    {
+                        lowerRow = row;
+                        lowerMinimum = diff;
+                    }
+                }
             }
 
-            return new List<Sag_Tension>() { upperRow, lowerRow };
+            return new List<Sag_Tension>() { lowerRow, upperRow };
         }
 
         /// <summary>
@@ -658,21 +658,21 @@ namespace RalreLia.Views
                 return new List<Sag_Tension>();
 
             // Get min and max ruling spans from list...
-            Sag_Tension upperRow = rows[0];
-            Sag_Tension lowerRow = rows[rows.Count - 1];
+            Sag_Tension lowerRow = rows[0];
+            Sag_Tension upperRow = rows[rows.Count - 1];
 
             foreach (Sag_Tension row in rows)
             {
-                if (row.RulingSpan > lowerRow.RulingSpan)
-                    lowerRow = row;
-
-                if (row.RulingSpan < upperRow.RulingSpan)
+                if (row.RulingSpan > upperRow.RulingSpan)
                     upperRow = row;
+
+                if (row.RulingSpan < lowerRow.RulingSpan)
+                    lowerRow = row;
             }
 
             //Find the closest two ruling spans... 
-            double upperMinimum = Math.Abs(compareValue - upperRow.RulingSpan);
             double lowerMinimum = Math.Abs(compareValue - lowerRow.RulingSpan);
+            double upperMinimum = Math.Abs(compareValue - upperRow.RulingSpan);
 
             foreach (Sag_Tension row in rows)
             {
@@ -680,23 +680,23 @@ namespace RalreLia.Views
 
                 if (row.RulingSpan > compareValue)
                 {
-                    if (diff < lowerMinimum)
-                    {
-                        lowerRow = row;
-                        lowerMinimum = diff;
-                    }
-                }
-                else
-                {
                     if (diff < upperMinimum)
                     {
                         upperRow = row;
                         upperMinimum = diff;
                     }
                 }
+                else
+                {
+                    if (diff < lowerMinimum)
+                    {
+                        lowerRow = row;
+                        lowerMinimum = diff;
+                    }
+                }
             }
 
-            return new List<Sag_Tension>() { upperRow, lowerRow };
+            return new List<Sag_Tension>() { lowerRow, upperRow };
         }
 
         /// <summary>
@@ -710,21 +710,21 @@ namespace RalreLia.Views
                 return new List<Sag_Tension>();
 
             // Get min and max values from list...
-            Sag_Tension upperRow = rows[0];
-            Sag_Tension lowerRow = rows[rows.Count - 1];
+            Sag_Tension lowerRow = rows[0];
+            Sag_Tension upperRow = rows[rows.Count - 1];
 
             foreach (Sag_Tension row in rows)
             {
-                if ((double)row[propertyName] > (double)lowerRow[propertyName])
-                    lowerRow = row;
-
-                if ((double)row[propertyName] < (double)upperRow[propertyName])
+                if ((double)row[propertyName] > (double)upperRow[propertyName])
                     upperRow = row;
+
+                if ((double)row[propertyName] < (double)lowerRow[propertyName])
+                    lowerRow = row;
             }
 
             //Find the closest two values... 
-            double upperMinimum = Math.Abs(compareValue - ((double)upperRow[propertyName]));
             double lowerMinimum = Math.Abs(compareValue - ((double)lowerRow[propertyName]));
+            double upperMinimum = Math.Abs(compareValue - ((double)upperRow[propertyName]));
 
             foreach (Sag_Tension row in rows)
             {
@@ -732,23 +732,23 @@ namespace RalreLia.Views
 
                 if ((double)row[propertyName] > compareValue)
                 {
-                    if (diff < lowerMinimum)
-                    {
-                        lowerRow = row;
-                        lowerMinimum = diff;
-                    }
-                }
-                else
-                {
                     if (diff < upperMinimum)
                     {
                         upperRow = row;
                         upperMinimum = diff;
                     }
                 }
+                else
+                {
+                    if (diff < lowerMinimum)
+                    {
+                        lowerRow = row;
+                        lowerMinimum = diff;
+                    }
+                }
             }
 
-            return new List<Sag_Tension>() { upperRow, lowerRow };
+            return new List<Sag_Tension>() { lowerRow, upperRow };
         }
 
         /// <summary>

@@ -272,7 +272,7 @@ namespace RalreLia.Views
         {
             // Values above int.MaxValue would overflow the Convert.ToInt32 of the feet count
             // below, so they are returned as an empty string.
-            if (inchesInput > 2147483647)
+            if (inchesInput > int.MaxValue)
             {
                 return "";
             }
@@ -301,7 +301,7 @@ namespace RalreLia.Views
                 if (inchesInput < 1)
                     inchesInput = 1;
 
-                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / 12));
+                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / FromFeetToInchesFactor));
 
                 // Values from 1 up to just under 12 inches already floor to 0 feet, so this keeps
                 // the feet part at 0 for anything under a foot.
@@ -310,7 +310,7 @@ namespace RalreLia.Views
 
                 // The remainder is rounded again, so 143.996 inches at two decimals first rounds
                 // to 144.00 and then gives 12' - 0.00''.
-                double inchesResult = Math.Round(inchesInput % 12, Settings.SagTensionDecimalPlacesSettings);
+                double inchesResult = Math.Round(inchesInput % FromFeetToInchesFactor, Settings.SagTensionDecimalPlacesSettings);
 
                 return String.Format("{0}' - {1}''", feetResult, String.Format(decimalPlaces, inchesResult));
             }
@@ -328,7 +328,7 @@ namespace RalreLia.Views
         //with specific numberOfDecimalPlaces
         public static string ConvertInchesAutoThreshold(double inchesInput, int numberOfDecimalPlaces)
         {
-            if (inchesInput > 2147483647)
+            if (inchesInput > int.MaxValue)
             {
                 return "";
             }
@@ -350,12 +350,12 @@ namespace RalreLia.Views
                 if (inchesInput < 1)
                     inchesInput = 1;
 
-                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / 12));
+                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / FromFeetToInchesFactor));
 
                 if (inchesInput < 12)
                     feetResult = 0;
 
-                double inchesResult = Math.Round(inchesInput % 12, numberOfDecimalPlaces);
+                double inchesResult = Math.Round(inchesInput % FromFeetToInchesFactor, numberOfDecimalPlaces);
 
                 return String.Format("{0}' - {1}''", feetResult, String.Format(decimalPlaces, inchesResult));
             }
@@ -373,7 +373,7 @@ namespace RalreLia.Views
         //bool used to allow returning a 0 value
         public static string ConvertInchesAutoThreshold(double inchesInput, bool acceptZero)
         {
-            if (inchesInput > 2147483647)
+            if (inchesInput > int.MaxValue)
             {
                 return "";
             }
@@ -398,12 +398,12 @@ namespace RalreLia.Views
                 if (inchesInput < 1 && !acceptZero)
                     inchesInput = 1;
 
-                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / 12));
+                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / FromFeetToInchesFactor));
 
                 if (inchesInput < 12)
                     feetResult = 0;
 
-                double inchesResult = Math.Round(inchesInput % 12, Settings.SagTensionDecimalPlacesSettings);
+                double inchesResult = Math.Round(inchesInput % FromFeetToInchesFactor, Settings.SagTensionDecimalPlacesSettings);
 
                 return String.Format("{0}' - {1}''", feetResult, String.Format(decimalPlaces, inchesResult));
             }
@@ -421,7 +421,7 @@ namespace RalreLia.Views
         //Uses custom automatic rounding threshold
         public static string ConvertInchesAutoThreshold(double inchesInput, double autoConversionThreshold)
         {
-            if (inchesInput > 2147483647)
+            if (inchesInput > int.MaxValue)
             {
                 return "";
             }
@@ -446,12 +446,12 @@ namespace RalreLia.Views
                 if (inchesInput < 1)
                     inchesInput = 1;
 
-                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / 12));
+                int feetResult = Convert.ToInt32(Math.Floor(inchesInput / FromFeetToInchesFactor));
 
                 if (inchesInput < 12)
                     feetResult = 0;
 
-                double inchesResult = Math.Round(inchesInput % 12, Settings.SagTensionDecimalPlacesSettings);
+                double inchesResult = Math.Round(inchesInput % FromFeetToInchesFactor, Settings.SagTensionDecimalPlacesSettings);
 
                 return String.Format("{0}' - {1}''", feetResult, String.Format(decimalPlaces, inchesResult));
             }
@@ -494,7 +494,7 @@ namespace RalreLia.Views
             }
             else if (feetAndInches.Split('\'').Length > 1)
             {
-                return Convert.ToDouble(feetAndInches.Split('\'')[0]) * 12;
+                return Convert.ToDouble(feetAndInches.Split('\'')[0]) * FromFeetToInchesFactor;
             }
             return Double.NaN;
         }
@@ -510,7 +510,7 @@ namespace RalreLia.Views
                     double resultInches = Convert.ToDouble(splitResultArray[1].Split('\'')[0]);
 
                     // For example, "5' - 6''" gives 5 + 6 / 12 = 5.5 feet.
-                    return resultFeet + (resultInches / 12.0);
+                    return resultFeet + (resultInches / FromFeetToInchesFactor);
                 }
                 else
                 {
@@ -519,7 +519,7 @@ namespace RalreLia.Views
             }
             else if (feetAndInches.Split('\'').Length > 2)
             {
-                return Convert.ToDouble(feetAndInches.Split('\'')[0]) / 12.0;
+                return Convert.ToDouble(feetAndInches.Split('\'')[0]) / FromFeetToInchesFactor;
             }
             else if (feetAndInches.Split('\'').Length > 1)
             {
@@ -607,7 +607,7 @@ namespace RalreLia.Views
             // Worked example: a 4 ft target sag with one return wave gives sqrt(4 * 12 / 48.3) * 2
             // * 1 = about 1.99 s. Zero return waves gives 0, and a negative sag gives NaN, which
             // DisplayReturnWaveTime shows as an empty string.
-            return Math.Sqrt((targetSag * 12) / 48.3) * 2 * (Settings.ReturnWavesSettings);
+            return Math.Sqrt((targetSag * FromFeetToInchesFactor) / 48.3) * 2 * (Settings.ReturnWavesSettings);
         }
         #endregion        
 
@@ -835,13 +835,13 @@ namespace RalreLia.Views
                     Settings.SoundPreferenceSettings = false;
                 }
             }
-            catch (Exception eSong)
+            catch (Exception ex)
             {
                 // Errors are reported only when online. When offline they are ignored, and the
                 // button state may be left partly updated.
                 if (NetworkTools.CheckInternetConnection())
                 {
-                    client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, eSong.Message, eSong.StackTrace, AppVersion, "CalculatePage SpeakerButton_Clicked", 4495);
+                    client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, ex.Message, ex.StackTrace, AppVersion, "CalculatePage SpeakerButton_Clicked", 4495);
                 }
             }
         }

@@ -275,22 +275,22 @@ namespace RalreLia.Views
         {
             try
             {
-                Permission permiSS = Permission.LocationWhenInUse;
+                Permission permission = Permission.LocationWhenInUse;
                 // UWP asks for the general Location permission. Other platforms ask for
                 // LocationWhenInUse.
                 if (Device.RuntimePlatform.Equals("UWP"))
                 {
-                    permiSS = Permission.Location;
+                    permission = Permission.Location;
                 }
-                var status = await CrossPermissions.Current.CheckPermissionStatusAsync(permiSS);
+                var status = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);
                 if (status != PermissionStatus.Granted)
                 {
-                    var permissionresults = await CrossPermissions.Current.RequestPermissionsAsync(permiSS);
+                    var permissionresults = await CrossPermissions.Current.RequestPermissionsAsync(permission);
                     // The result dictionary may lack the requested key. In that case the earlier
                     // non-granted status stays and the permission alert below is shown.
-                    if (permissionresults.ContainsKey(permiSS))
+                    if (permissionresults.ContainsKey(permission))
                     {
-                        status = permissionresults[permiSS];
+                        status = permissionresults[permission];
                     }
                 }
 
@@ -374,8 +374,8 @@ namespace RalreLia.Views
             request.Method = HttpMethod.Get;
             request.RequestUri = new Uri(url);
 
-            var client1 = new HttpClient();
-            HttpResponseMessage response = await client1.SendAsync(request);
+            var httpClient = new HttpClient();
+            HttpResponseMessage response = await httpClient.SendAsync(request);
 
             if (response != null)
             {
@@ -410,8 +410,8 @@ namespace RalreLia.Views
                 request.Method = HttpMethod.Get;
                 request.RequestUri = new Uri(url);
 
-                var client1 = new HttpClient();
-                HttpResponseMessage response = await client1.SendAsync(request);
+                var httpClient = new HttpClient();
+                HttpResponseMessage response = await httpClient.SendAsync(request);
 
                 if (response != null)
                 {

@@ -235,7 +235,7 @@ namespace RalreLia.Views
                 });
                 return;
             }
-            double calculatedtension = -1;
+            double installedTension = -1;
 
             var result = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync(
                 "(lbs)",
@@ -248,7 +248,7 @@ namespace RalreLia.Views
             );
             // Re-prompts until the value is a non-negative number, keeping the last text as the
             // default. Cancel leaves without changing anything.
-            while (!result.Ok || String.IsNullOrEmpty(result.Value) || !Double.TryParse(result.Value, out calculatedtension) || calculatedtension < 0)
+            while (!result.Ok || String.IsNullOrEmpty(result.Value) || !Double.TryParse(result.Value, out installedTension) || installedTension < 0)
             {
                 if (!result.Ok)
                 {
@@ -268,14 +268,14 @@ namespace RalreLia.Views
                    new System.Threading.CancellationTokenSource().Token
                 );
             }
-            calculatedtension = Double.Parse(result.Value);
+            installedTension = Double.Parse(result.Value);
             // Values are capped at 100000 lbs before they are used.
-            if (calculatedtension > 100000)
+            if (installedTension > 100000)
             {
-                calculatedtension = 100000;
+                installedTension = 100000;
             }
 
-            InstalledTensionUpdated(calculatedtension);
+            InstalledTensionUpdated(installedTension);
 
         }
 
@@ -330,7 +330,7 @@ namespace RalreLia.Views
             {
                 units = "(ft)";
             }
-            double calculatedsag = -1;
+            double installedSag = -1;
 
             var result = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync(
                 units,
@@ -341,7 +341,7 @@ namespace RalreLia.Views
                 Acr.UserDialogs.InputType.DecimalNumber,
                new System.Threading.CancellationTokenSource().Token
             );
-            while (!result.Ok || String.IsNullOrEmpty(result.Value) || !Double.TryParse(result.Value, out calculatedsag) || calculatedsag < 0)
+            while (!result.Ok || String.IsNullOrEmpty(result.Value) || !Double.TryParse(result.Value, out installedSag) || installedSag < 0)
             {
                 if (!result.Ok)
                 {
@@ -360,32 +360,32 @@ namespace RalreLia.Views
             }
 
             // A whole-number entry is shown with no decimals, and any other entry with two.
-            bool decimalPlaces = true;
+            bool showDecimals = true;
             if ((Double.Parse(result.Value) % 1) == 0)
             {
-                decimalPlaces = false;
+                showDecimals = false;
             }
 
             if (units.Contains("ft"))
             {
-                calculatedsag = Double.Parse(result.Value);
+                installedSag = Double.Parse(result.Value);
                 // Caps are 6000 ft for feet input, or 500 ft after converting inches. For example,
                 // 7200 in becomes 600 ft and is capped at 500.
-                if (calculatedsag > 6000)
+                if (installedSag > 6000)
                 {
-                    calculatedsag = 6000;
+                    installedSag = 6000;
                 }
             }
             else
             {
-                calculatedsag = Double.Parse(result.Value) / 12;
-                if (calculatedsag > 500)
+                installedSag = Double.Parse(result.Value) / FromFeetToInchesFactor;
+                if (installedSag > 500)
                 {
-                    calculatedsag = 500;
+                    installedSag = 500;
                 }
             }
 
-            InstalledSagUpdated(calculatedsag, decimalPlaces);
+            InstalledSagUpdated(installedSag, showDecimals);
 
         }
 
@@ -433,7 +433,7 @@ namespace RalreLia.Views
                 });
                 return;
             }
-            double calculatedreturnwave = -1;
+            double installedReturnWaveTime = -1;
 
             var result = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync(
                 "(s)",
@@ -444,7 +444,7 @@ namespace RalreLia.Views
                 Acr.UserDialogs.InputType.DecimalNumber,
                new System.Threading.CancellationTokenSource().Token
             );
-            while (!result.Ok || String.IsNullOrEmpty(result.Value) || !Double.TryParse(result.Value, out calculatedreturnwave) || calculatedreturnwave < 0)
+            while (!result.Ok || String.IsNullOrEmpty(result.Value) || !Double.TryParse(result.Value, out installedReturnWaveTime) || installedReturnWaveTime < 0)
             {
                 if (!result.Ok)
                 {
@@ -461,14 +461,14 @@ namespace RalreLia.Views
                    new System.Threading.CancellationTokenSource().Token
                 );
             }
-            calculatedreturnwave = Double.Parse(result.Value);
+            installedReturnWaveTime = Double.Parse(result.Value);
             // Return wave time is capped at 2500 s.
-            if (calculatedreturnwave > 2500)
+            if (installedReturnWaveTime > 2500)
             {
-                calculatedreturnwave = 2500;
+                installedReturnWaveTime = 2500;
             }
 
-            InstalledReturnWaveTimeUpdated(calculatedreturnwave);
+            InstalledReturnWaveTimeUpdated(installedReturnWaveTime);
 
         }
 
@@ -569,20 +569,20 @@ namespace RalreLia.Views
             installedValue = Double.Parse(result.Value);
             if (labelText.Contains("Sag"))
             {
-                bool decimalPlaces = true;
+                bool showDecimals = true;
                 if ((Double.Parse(result.Value) % 1) == 0)
                 {
-                    decimalPlaces = false;
+                    showDecimals = false;
                 }
                 if (units.Contains("ft"))
                 {
-                    InstalledSagUpdated(installedValue, decimalPlaces);
+                    InstalledSagUpdated(installedValue, showDecimals);
                 }
                 else
                 {
                     // Inch input is converted to feet so that InstalledSagUpdated always receives
                     // feet.
-                    InstalledSagUpdated(installedValue / 12, decimalPlaces);
+                    InstalledSagUpdated(installedValue / FromFeetToInchesFactor, showDecimals);
                 }
             }
             else if (labelText.Contains("Tension"))
@@ -623,10 +623,10 @@ namespace RalreLia.Views
 
             // Single quotes in the description are doubled so that the name stays inside the SQL
             // string literal.
-            string connectionstring1 = " Select * From Conductor" +
+            string sqlStatementConductor = " Select * From Conductor" +
                        " Where Description = '" + ConductorPicker.SelectedItem.ToString().Replace("'", "''") + "'";
 
-            IList<Conductor> conductor = databaseConnection.ExecuteSqlStatementOnConductor(connectionstring1);
+            IList<Conductor> conductor = databaseConnection.ExecuteSqlStatementOnConductor(sqlStatementConductor);
             if (conductor.Count < 1)
             {
                 return;
@@ -658,7 +658,7 @@ namespace RalreLia.Views
         /// <summary>
         /// Only the display changes here. Sag is received in feet and shown with 0 or 2 decimals.
         /// </summary>
-        void InstalledSagUpdated(double installedSag, bool decimalPlaces)
+        void InstalledSagUpdated(double installedSag, bool showDecimals)
         {
             if (!CheckInputs())
             {
@@ -667,7 +667,7 @@ namespace RalreLia.Views
 
             MakeInstalledValueVisible("Logged Sag");
 
-            if (decimalPlaces)
+            if (showDecimals)
             {
                 InstalledValueEntry.Text = DisplaySagResult(installedSag, 2);
             }
@@ -685,10 +685,10 @@ namespace RalreLia.Views
                 return;
             }
 
-            string connectionstring1 = " Select * From Conductor" +
+            string sqlStatementConductor = " Select * From Conductor" +
                            " Where Description = '" + ConductorPicker.SelectedItem.ToString().Replace("'", "''") + "'";
 
-            IList<Conductor> conductor = databaseConnection.ExecuteSqlStatementOnConductor(connectionstring1);
+            IList<Conductor> conductor = databaseConnection.ExecuteSqlStatementOnConductor(sqlStatementConductor);
             if (conductor.Count < 1)
             {
                 return;
@@ -731,7 +731,7 @@ namespace RalreLia.Views
         /// </summary>
         public static double CalculateSagFromReturnWaveTime(double returnWaveTime)
         {
-            return 48.3 * Math.Pow((returnWaveTime / (2 * Settings.ReturnWavesSettings)), 2) / 12;
+            return 48.3 * Math.Pow((returnWaveTime / (2 * Settings.ReturnWavesSettings)), 2) / FromFeetToInchesFactor;
         }
 
         /// <summary>

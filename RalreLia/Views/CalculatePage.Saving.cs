@@ -615,11 +615,11 @@ namespace RalreLia.Views
         {
             // The previously selected span is remembered as a whole number, so it can be selected
             // again after the list is rebuilt. A value of 0 means there was no selection.
-            int tempInt = 0;
+            int previousRulingSpan = 0;
 
             if (RulingSpanPicker.SelectedIndex > -1)
             {
-                tempInt = Convert.ToInt32(RulingSpanPicker.SelectedItem.ToString());
+                previousRulingSpan = Convert.ToInt32(RulingSpanPicker.SelectedItem.ToString());
             }
 
             RulingSpanPicker.Items.Clear();
@@ -650,10 +650,10 @@ namespace RalreLia.Views
             {
                 // These are placeholder words so the alert still reads as a sentence when no
                 // district or conductor is selected.
-                string nesc = "selected";
+                string loadingDistrict = "selected";
                 if(LoadingDistrictPicker.SelectedIndex > -1 && LoadingDistrictPicker.SelectedItem != null)
                 {
-                    nesc = LoadingDistrictPicker.SelectedItem.ToString();
+                    loadingDistrict = LoadingDistrictPicker.SelectedItem.ToString();
                 }
 
                 string conductor = "selected conductor";
@@ -663,7 +663,7 @@ namespace RalreLia.Views
                 }
 
                 RulingSpanPicker.IsEnabled = false;
-                DisplayAlert("Error", "No ruling spans found for " + conductor + " in NESC " + nesc + " Loading District!", "OK");
+                DisplayAlert("Error", "No ruling spans found for " + conductor + " in NESC " + loadingDistrict + " Loading District!", "OK");
                 return;
             }
             else
@@ -677,7 +677,7 @@ namespace RalreLia.Views
 
                 RulingSpanPicker.Items.Add(sagTenList[i].RulingSpan.ToString());
 
-                if (sagTenList[i].RulingSpan == tempInt)
+                if (sagTenList[i].RulingSpan == previousRulingSpan)
                 {
                     RulingSpanPicker.SelectedIndex = i+1;
                 }

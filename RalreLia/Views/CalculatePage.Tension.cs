@@ -73,20 +73,19 @@ namespace RalreLia.Views
             // Double.Epsilon is the "no result" value for every failure path, so callers must
             // compare against it rather than against zero.
             double calcTension = Double.Epsilon;
-            bool initalBool = true;
+            bool isInitial = true;
             // Any sag condition containing "Final" reads the Final columns; every other value,
             // including one that says nothing about initial, reads the Initial columns.
             if (sagCondition.Contains("Final"))
-                initalBool = false;
+                isInitial = false;
             string sqlString = "Select * From Conductor Where Description = '" + conductorDesc?.Replace("'", "''") + "'";
-            var resultsList = (IList<Conductor>)databaseConnection.ExecuteSqlStatementOnConductor(sqlString);
+            var resultsList = databaseConnection.ExecuteSqlStatementOnConductor(sqlString);
             if (resultsList.Count < 1)
                 return Double.Epsilon;
             int conductorRef = Convert.ToInt32(resultsList[0].Reference);
-            string downloadString = conductorRef + "," + GetLoadingDistrictZone() + "," + rulingSpan.ToString() + "," + temperature.ToString() + ",0.00,0.00,0.00";
             sqlString = "Select * from Sag_Tension Where ConductorReference = " + conductorRef + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And RulingSpan = " + rulingSpan.ToString() + " And Temperature = " + temperature.ToString() +
                                 " And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
-            var resultsListSagTension = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+            var resultsListSagTension = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
             // More than one row for the exact conductor, zone, span and temperature is treated as
             // ambiguous and gives no result instead of picking one row.
             if (resultsListSagTension.Count > 1)
@@ -95,10 +94,10 @@ namespace RalreLia.Views
                                " And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
             // This query drops the temperature filter so that, when no exact temperature row
             // exists, the rows on either side of the requested temperature can be found.
-            var resultsListRulingSpanAndTemp = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+            var resultsListRulingSpanAndTemp = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
             if (resultsListSagTension.Count == 1)
             {
-                if (initalBool)
+                if (isInitial)
                 {
                     calcTension = resultsListSagTension[0].InitialTension;
                 }
@@ -116,7 +115,7 @@ namespace RalreLia.Views
                 if (closestTemps[0].Temperature > temperature || closestTemps[1].Temperature < temperature) //Outside of the table
                     return Double.Epsilon;
                 double closestTempSag1 = 0, closestTempSag2 = 0, closestTempTension1 = 0, closestTempTension2 = 0;
-                if (initalBool)
+                if (isInitial)
                 {
                     closestTempSag1 = closestTemps[0].InitialSag;
                     closestTempSag2 = closestTemps[1].InitialSag;
@@ -144,7 +143,7 @@ namespace RalreLia.Views
                 //Logic for custom ruling span
                 sqlString = "Select * From Sag_Tension Where ConductorReference = " + conductorRef + " And LoadingZone = '" + GetLoadingDistrictZone() +
                                               "' And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
-                var resultsListForCustomRulingSpans = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+                var resultsListForCustomRulingSpans = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
                 if (resultsListForCustomRulingSpans.Count < 1)
                     return Double.Epsilon;
                 var closestRulingSpans = FindTwoClosestRulingSpans(resultsListForCustomRulingSpans, rulingSpan);
@@ -156,36 +155,35 @@ namespace RalreLia.Views
                 // later fallback check uses this list to decide whether any rows exist.
                 sqlString = "Select * From Sag_Tension Where ConductorReference = " + conductorRef + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And (RulingSpan = " +
                                          closestRulingSpans[0].RulingSpan.ToString() + " OR RulingSpan = " + closestRulingSpans[1].RulingSpan.ToString() + ")  And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
-                resultsListForCustomRulingSpans = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+                resultsListForCustomRulingSpans = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
                 sqlString = "Select * From Sag_Tension Where ConductorReference = " + conductorRef + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And (RulingSpan = " +
                                         closestRulingSpans[0].RulingSpan.ToString() + " OR RulingSpan = " + closestRulingSpans[1].RulingSpan.ToString() + ") And Temperature = " + temperature.ToString() + " And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
-                var resultsListForCustomRulingSpansAndTemp = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+                var resultsListForCustomRulingSpansAndTemp = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
                 // This branch expects one row per bracketing span at the exact temperature and
                 // reads indexes 0 and 1, so the requested temperature must appear in the table for
                 // both spans.
                 if (resultsListForCustomRulingSpansAndTemp.Count > 0) //Only 2 entries using closest 2 ruling spans and corresponding within table temperature
                 {
-                    // Despite their names, the "Tensions" variables hold sags and the "SagPoints"
-                    // variables hold tensions. The tension result comes from the second pair.
-                    double twoSagPointsTensions1 = 0.0, twoSagPointsTensions2 = 0.0, twoSagPoints1 = 0.0, twoSagPoints2 = 0.0;
-                    if (initalBool)
+                    // The tension result comes from the tension pair.
+                    double closestSpanSag1 = 0.0, closestSpanSag2 = 0.0, closestSpanTension1 = 0.0, closestSpanTension2 = 0.0;
+                    if (isInitial)
                     {
-                        twoSagPointsTensions1 = resultsListForCustomRulingSpansAndTemp[0].InitialSag;
-                        twoSagPointsTensions2 = resultsListForCustomRulingSpansAndTemp[1].InitialSag;
-                        twoSagPoints1 = resultsListForCustomRulingSpansAndTemp[0].InitialTension;
-                        twoSagPoints2 = resultsListForCustomRulingSpansAndTemp[1].InitialTension;
+                        closestSpanSag1 = resultsListForCustomRulingSpansAndTemp[0].InitialSag;
+                        closestSpanSag2 = resultsListForCustomRulingSpansAndTemp[1].InitialSag;
+                        closestSpanTension1 = resultsListForCustomRulingSpansAndTemp[0].InitialTension;
+                        closestSpanTension2 = resultsListForCustomRulingSpansAndTemp[1].InitialTension;
                     }
                     else
                     {
-                        twoSagPointsTensions1 = resultsListForCustomRulingSpansAndTemp[0].FinalSag;
-                        twoSagPointsTensions2 = resultsListForCustomRulingSpansAndTemp[1].FinalSag;
-                        twoSagPoints1 = resultsListForCustomRulingSpansAndTemp[0].FinalTension;
-                        twoSagPoints2 = resultsListForCustomRulingSpansAndTemp[1].FinalTension;
+                        closestSpanSag1 = resultsListForCustomRulingSpansAndTemp[0].FinalSag;
+                        closestSpanSag2 = resultsListForCustomRulingSpansAndTemp[1].FinalSag;
+                        closestSpanTension1 = resultsListForCustomRulingSpansAndTemp[0].FinalTension;
+                        closestSpanTension2 = resultsListForCustomRulingSpansAndTemp[1].FinalTension;
                     }
                     //Sags
-                    double interpolatedSag1 = LinearInterpolation(resultsListForCustomRulingSpansAndTemp[0].RulingSpan, rulingSpan, resultsListForCustomRulingSpansAndTemp[1].RulingSpan, twoSagPointsTensions1, twoSagPointsTensions2);
+                    double interpolatedSag1 = LinearInterpolation(resultsListForCustomRulingSpansAndTemp[0].RulingSpan, rulingSpan, resultsListForCustomRulingSpansAndTemp[1].RulingSpan, closestSpanSag1, closestSpanSag2);
                     //Tensions
-                    double interpolatedTension = LinearInterpolation(resultsListForCustomRulingSpansAndTemp[0].RulingSpan, rulingSpan, resultsListForCustomRulingSpansAndTemp[1].RulingSpan, twoSagPoints1, twoSagPoints2);
+                    double interpolatedTension = LinearInterpolation(resultsListForCustomRulingSpansAndTemp[0].RulingSpan, rulingSpan, resultsListForCustomRulingSpansAndTemp[1].RulingSpan, closestSpanTension1, closestSpanTension2);
                     calcTension = interpolatedTension;
                 }
                 else //The entries that use the 2 closest ruling spans also need a 2 temperature interpolation
@@ -203,15 +201,15 @@ namespace RalreLia.Views
                         return Double.Epsilon;
                     sqlString = "Select * From Sag_Tension Where ConductorReference = " + conductorRef + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And RulingSpan = " + closestRulingSpans[0].RulingSpan.ToString() + " And (Temperature = " +
                                     closestTemps[0].Temperature.ToString() + " OR Temperature = " + closestTemps[1].Temperature.ToString() + ") And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
-                    var resultsForFirstRulingSpan = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+                    var resultsForFirstRulingSpan = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
                     sqlString = "Select * From Sag_Tension Where ConductorReference = " + conductorRef + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And RulingSpan = " + closestRulingSpans[1].RulingSpan.ToString() + " And (Temperature = " +
                                 closestTemps[0].Temperature.ToString() + " OR Temperature = " + closestTemps[1].Temperature.ToString() + ") And Ice = 0 And Wind = 0 And K = 0 And Standard = " + Settings.StandardsCodeSettings + beforeOrAfterAttachmentStr;
-                    var resultsForSecondRulingSpan = (IList<Sag_Tension>)databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
+                    var resultsForSecondRulingSpan = databaseConnection.ExecuteSqlStatementOnSagTension(sqlString);
 
                     //Indices for interpolation
                     double interpolatedRulingSpan1TempIndex1Sag = 0.0, interpolatedRulingSpan1TempIndex2Sag = 0.0, interpolatedRulingSpan2TempIndex1Sag = 0.0, interpolatedRulingSpan2TempIndex2Sag = 0.0;
                     double interpolatedRulingSpan1TempIndex1Tension = 0.0, interpolatedRulingSpan1TempIndex2Tension = 0.0, interpolatedRulingSpan2TempIndex1Tension = 0.0, interpolatedRulingSpan2TempIndex2Tension = 0.0;
-                    if (initalBool)
+                    if (isInitial)
                     {
                         interpolatedRulingSpan1TempIndex1Sag = resultsForFirstRulingSpan[0].InitialSag;
                         interpolatedRulingSpan1TempIndex2Sag = resultsForFirstRulingSpan[1].InitialSag;

@@ -130,7 +130,6 @@ namespace RalreLia.Views
                 }
                 catch (Exception e)
                 {
-                    string ahhhh = e.Message;
                     if (NetworkTools.CheckInternetConnection()) client.DotNetErrorMessages.SendErrorMessage(Settings.CompanyNameSettings, Settings.EmailSettings, e.Message, e.StackTrace, AppVersion, "CalculatePage Constructor", 133);
                 }
 

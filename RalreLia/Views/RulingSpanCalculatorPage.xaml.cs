@@ -226,9 +226,9 @@ namespace RalreLia.Views
         /// </summary>
         void RulingSpanListView_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            DoneEntryCellRenderer RulingSpanListView = (DoneEntryCellRenderer)sender;
+            DoneEntryCellRenderer SpanEntry = (DoneEntryCellRenderer)sender;
 
-            if (RulingSpanListView.Text != null && string.IsNullOrEmpty(RulingSpanListView.Text))
+            if (SpanEntry.Text != null && string.IsNullOrEmpty(SpanEntry.Text))
             {
                 // Probably the user is deleting the entry, just return.
                 return;
@@ -238,12 +238,12 @@ namespace RalreLia.Views
 
             if (e.NewTextValue != null && !int.TryParse(e.NewTextValue, out ValueToCheck))
             {
-                RulingSpanListView.Text = e.OldTextValue;
+                SpanEntry.Text = e.OldTextValue;
             }
 
             if (e.NewTextValue != null && e.NewTextValue.Length > 4)
             {
-                RulingSpanListView.Text = e.OldTextValue;
+                SpanEntry.Text = e.OldTextValue;
             }
         }
 
@@ -263,17 +263,17 @@ namespace RalreLia.Views
                     ((MainPage)base.Parent.Parent).Master.IsEnabled = false;
                 }
 
-                string RulingSpanLength = ((DoneEntryCellRenderer)sender).Text;
+                string SpanLength = ((DoneEntryCellRenderer)sender).Text;
 
-                Span Parent = (Span)((DoneEntryCellRenderer)sender).BindingContext;
+                Span FocusedSpan = (Span)((DoneEntryCellRenderer)sender).BindingContext;
 
-                if (RulingSpanLength != null)
+                if (SpanLength != null)
                 {
                     for (int i = 0; i < spans.Count; i++)
                     {
-                        if (spans[i].Id == Parent.Id )
+                        if (spans[i].Id == FocusedSpan.Id )
                         {
-                            LastFocusedSpanId = Parent.Id;
+                            LastFocusedSpanId = FocusedSpan.Id;
                         }
                     }
                 }
@@ -302,36 +302,36 @@ namespace RalreLia.Views
                     ((MainPage)base.Parent.Parent).Master.IsEnabled = true;
                 }
 
-                string RulingSpanLength = ((DoneEntryCellRenderer)sender).Text;
+                string SpanLength = ((DoneEntryCellRenderer)sender).Text;
 
-                Span Parent = (Span)((DoneEntryCellRenderer)sender).BindingContext;
+                Span EditedSpan = (Span)((DoneEntryCellRenderer)sender).BindingContext;
 
                 int ValueToCheck;
 
                 // Stores only integers below 10000, which matches the four-character limit in
                 // TextChanged. A zero or negative entry, such as "-12", is stored as "0".
-                if (RulingSpanLength != null && int.TryParse(RulingSpanLength, out ValueToCheck) && ValueToCheck < 10000)
+                if (SpanLength != null && int.TryParse(SpanLength, out ValueToCheck) && ValueToCheck < 10000)
                 {
                     // Only attempt to set the new value for the existing span if it isn't a blank, and is 4 digits
                     // or less.  We don't want to store bogus entries.
 
                     for (int j = 0; j < spans.Count; j++)
                     {
-                        if (spans[j].Id == Parent.Id)
+                        if (spans[j].Id == EditedSpan.Id)
                         {
                             // Found the span the user just edited.
 
                             int safeNewIntValue;
-                            if (int.TryParse(Parent.Length, out safeNewIntValue) && safeNewIntValue > 0)
+                            if (int.TryParse(EditedSpan.Length, out safeNewIntValue) && safeNewIntValue > 0)
                             {
                                 // Everything is great, we know this is a positive value.
-                                spans[j].Length = Parent.Length; 
+                                spans[j].Length = EditedSpan.Length; 
                             }
                             else
                             {
                                 // Hmm, probably entered something that is not a positive number.  If so, set it to zero.
                                 Span NewSpan = new Span();
-                                NewSpan.Id = Parent.Id;
+                                NewSpan.Id = EditedSpan.Id;
                                 NewSpan.Tab = NewSpan.Id;
                                 NewSpan.Length = "0";  
                                 spans[j].Length = NewSpan.Length;
@@ -348,7 +348,7 @@ namespace RalreLia.Views
                     // for MakeSureBlankSpanAtEnd to handle.
                     for (int i = 0; i < spans.Count; i++)
                     {
-                        if (spans[i].Id == Parent.Id)
+                        if (spans[i].Id == EditedSpan.Id)
                         {
                             if ( i < (spans.Count - 1) && spans.Count > 10)
                             {
@@ -673,7 +673,7 @@ namespace RalreLia.Views
         /// </summary>
         static void MoveFilledSpansToTop()
         {
-            List<int> PositionsForRemoval = new List<int>();
+            List<int> IdsForRemoval = new List<int>();
 
             for (int i = 0; i < spans.Count; i++)
             {
@@ -683,11 +683,11 @@ namespace RalreLia.Views
 
                 if ((Length == null) || !int.TryParse(Length, out ValueToCheck) || ValueToCheck > 9999)
                 {
-                    PositionsForRemoval.Add(spans[i].Id);
+                    IdsForRemoval.Add(spans[i].Id);
                 }
                 else
                 {
-                    if (PositionsForRemoval.Count > 0)
+                    if (IdsForRemoval.Count > 0)
                     {
                         // Works from a snapshot, because spans is changed inside this loop and
                         // removing items shifts the live indices.
@@ -702,9 +702,9 @@ namespace RalreLia.Views
                             {
                                 // The Id check stops a row from being removed twice when several
                                 // filled rows follow the same gap.
-                                if (PositionsForRemoval.Contains(SpansTempList[j].Id))
+                                if (IdsForRemoval.Contains(SpansTempList[j].Id))
                                 {
-                                    PositionsForRemoval.Remove(SpansTempList[j].Id);
+                                    IdsForRemoval.Remove(SpansTempList[j].Id);
                                     spans.Remove(SpansTempList[j]);
                                 }
                             }
