@@ -80,7 +80,7 @@ namespace RalreLia.Views
         /// Raises no PropertyChanged event; its only effect is the scan button's visibility. That
         /// change is posted to the main thread, so the setter may be called from any thread.
         /// </summary>
-        private void RaisePropertyChanged(string v)
+        private void RaisePropertyChanged(string propertyName)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -218,13 +218,13 @@ namespace RalreLia.Views
                                 {
                                     case ConnectionStatus.Disconnecting:
                                     case ConnectionStatus.Disconnected:
-                                        BluetoothDevice temp = CheckViewModelIndex(scanResult.Name);
+                                        BluetoothDevice listedDevice = GetViewModelDevice(scanResult.Name);
 
                                         // Both Disconnecting and Disconnected arrive here. The
                                         // loss is handled only while the listed entry is still
                                         // marked Connected. A device missing from the list is
                                         // ignored.
-                                        if(temp != null && temp.Connected)
+                                        if(listedDevice != null && listedDevice.Connected)
                                         {
                                             DeviceConnectionLost(scanResult);
                                         }
@@ -282,11 +282,11 @@ namespace RalreLia.Views
 
                 await CheckDeviceToSavedDynos();
 
-                Dynamometer temp = GetDynamometer(device.Uuid.ToString(), App.SavedDynos);
+                Dynamometer dynamometer = GetDynamometer(device.Uuid.ToString(), App.SavedDynos);
 
-                if (temp != null)
+                if (dynamometer != null)
                 {
-                    temp.ReadDeviceProperties();
+                    dynamometer.ReadDeviceProperties();
                 }
 
                 // Trims the link count back to maxConnectedDevices. The device dropped is the last
@@ -354,9 +354,9 @@ namespace RalreLia.Views
             {
                 Helpers.Settings.LogFileSettings += "DevicePage DeviceConnectionLost: " + "\n";
 
-                Dynamometer temp = GetDynamometer(device.Uuid.ToString(), App.SavedDynos);
+                Dynamometer dynamometer = GetDynamometer(device.Uuid.ToString(), App.SavedDynos);
 
-                if (temp != null)
+                if (dynamometer != null)
                 {
                     await CheckDeviceToSavedDynos();
 
@@ -560,11 +560,11 @@ namespace RalreLia.Views
                     }
                     catch(Exception exe)
                     {
-                        String s = exe.Message;
+                        String errorMessage = exe.Message;
 
                         // Matched on the lower-cased message. Whatever the message, the scan
                         // button comes back and the list is hidden.
-                        if(s.ToLower().Contains("no bluetooth adapter found"))
+                        if(errorMessage.ToLower().Contains("no bluetooth adapter found"))
                         {
                             DisplayAlert("Error", "Bluetooth connections may not be available on this device!", "OK");
                         }
@@ -720,15 +720,15 @@ namespace RalreLia.Views
                 for (int index = 0; index < devices.Count; index++)
                 {
                     IDevice device = devices[index];
-                    BluetoothDevice temp = databaseConnection.FindDevice(device.Name, device.Uuid.ToString());
+                    BluetoothDevice storedDevice = databaseConnection.FindDevice(device.Name, device.Uuid.ToString());
 
-                    temp.Connected = true;
-                    temp.Disconnected = false;
+                    storedDevice.Connected = true;
+                    storedDevice.Disconnected = false;
 
                     sortConnectedList.Add(new SortedDevice()
                     {
                         iDevice = device,
-                        bluetoothDev = temp
+                        bluetoothDev = storedDevice
                     });
                 }
 
@@ -749,14 +749,14 @@ namespace RalreLia.Views
 
                 for (int index = 0; index < devicesFound.Count; index++)
                 {
-                    BluetoothDevice temp = databaseConnection.FindDevice(devicesFound[index].Name, devicesFound[index].Uuid.ToString());
+                    BluetoothDevice storedDevice = databaseConnection.FindDevice(devicesFound[index].Name, devicesFound[index].Uuid.ToString());
 
-                    if (!CheckViewModelContainsName(temp.Name))
+                    if (!CheckViewModelContainsName(storedDevice.Name))
                     {
-                        viewModel.btDevices.Add(temp);
+                        viewModel.btDevices.Add(storedDevice);
                     }
 
-                    if (!CheckDevicesFoundContainsName(temp.Name))
+                    if (!CheckDevicesFoundContainsName(storedDevice.Name))
                     {
                         devicesFound.Add(devicesFound[index]);
                     }
@@ -797,7 +797,7 @@ namespace RalreLia.Views
             return false;
         }
 
-        private BluetoothDevice CheckViewModelIndex(String name)
+        private BluetoothDevice GetViewModelDevice(String name)
         {
             for (int inx = 0; inx < viewModel.btDevices.Count; inx++)
             {
@@ -944,7 +944,6 @@ namespace RalreLia.Views
                         }
                         catch (Exception connect)
                         {
-                            String s = connect.Message;
                         }
 
                         // On Android the list is refreshed by DeviceConnectedLambda when the
@@ -979,8 +978,6 @@ namespace RalreLia.Views
                 // once the disconnect attempt below ends, however it ends.
                 CanReloadList = false;
 
-                Boolean isAndroid = Device.RuntimePlatform.Equals("Android");
-
                 var iCount = await CountEnumerator(CrossBleAdapter.Current.GetConnectedDevices());
 
                 if (iCount > 0)
@@ -1005,7 +1002,6 @@ namespace RalreLia.Views
                         }
                         catch (Exception disconnect)
                         {
-                            String s = disconnect.Message;
                         }
 
                         CanReloadList = true;
@@ -1134,18 +1130,18 @@ namespace RalreLia.Views
         /// </summary>
         private void UpdateDevices()
         {
-            IList<BluetoothDevice> disconnectedDevices = databaseConnection.ExecuteSqlStatementOnBluetoothDevice("Select * From BluetoothDevice Where Connected = 1");
+            IList<BluetoothDevice> oldConnectedDevices = databaseConnection.ExecuteSqlStatementOnBluetoothDevice("Select * From BluetoothDevice Where Connected = 1");
 
-            for(int index = 0; index < disconnectedDevices.Count; index ++)
+            for(int index = 0; index < oldConnectedDevices.Count; index ++)
             {
-                if(!CheckViewModelContainsName(disconnectedDevices[index].Name))
+                if(!CheckViewModelContainsName(oldConnectedDevices[index].Name))
                 {
-                    BluetoothDevice temp = databaseConnection.FindDevice(disconnectedDevices[index].Name, disconnectedDevices[index].Id.ToString());
+                    BluetoothDevice storedDevice = databaseConnection.FindDevice(oldConnectedDevices[index].Name, oldConnectedDevices[index].Id.ToString());
 
-                    temp.Connected = false;
-                    temp.Disconnected = true;
+                    storedDevice.Connected = false;
+                    storedDevice.Disconnected = true;
 
-                    databaseConnection.SaveDevice(temp);
+                    databaseConnection.SaveDevice(storedDevice);
                 }
             }
 
@@ -1153,11 +1149,11 @@ namespace RalreLia.Views
             {
                 databaseConnection.SaveDevice(viewModel.btDevices[index]);
 
-                Dynamometer temp = GetDynamometer(viewModel.btDevices[index].Id, App.SavedDynos);
+                Dynamometer dynamometer = GetDynamometer(viewModel.btDevices[index].Id, App.SavedDynos);
 
-                if (temp != null)
+                if (dynamometer != null)
                 {
-                    temp.btDevice = viewModel.btDevices[index];
+                    dynamometer.btDevice = viewModel.btDevices[index];
                 }
             }
         }
@@ -1191,12 +1187,12 @@ namespace RalreLia.Views
 
             for (int index = 0; index < devices.Count; index++)
             {
-                BluetoothDevice temp = connection.FindDevice(devices[index].Name, devices[index].Uuid.ToString());
+                BluetoothDevice storedDevice = connection.FindDevice(devices[index].Name, devices[index].Uuid.ToString());
 
-                temp.Connected = true;
-                temp.Disconnected = false;
+                storedDevice.Connected = true;
+                storedDevice.Disconnected = false;
 
-                connection.SaveDevice(temp);
+                connection.SaveDevice(storedDevice);
             }
         }
 
@@ -1225,7 +1221,7 @@ namespace RalreLia.Views
 
             if(list != null && any && count > 0)
             {
-                return CountConnectedDevices((await list.ElementAt(0)).ToList()).Count();
+                return FilterConnectedDevices((await list.ElementAt(0)).ToList()).Count();
             }
             else
             {
@@ -1233,7 +1229,7 @@ namespace RalreLia.Views
             }
         }
 
-        public static List<IDevice> CountConnectedDevices(List<IDevice> list)
+        public static List<IDevice> FilterConnectedDevices(List<IDevice> list)
         {
             List<IDevice> connectedDevices = new List<IDevice>();
 
@@ -1342,12 +1338,12 @@ namespace RalreLia.Views
         /// The returned task completes when the posted work finishes, or faults with that work's
         /// exception.
         /// </summary>
-        private Task<bool> BeginInvokeOnMainThreadAsync(Func<Task> a)
+        private Task<bool> BeginInvokeOnMainThreadAsync(Func<Task> action)
         {
             var tcs = new TaskCompletionSource<bool>();
             Device.BeginInvokeOnMainThread(async () => {
                 try {
-                await a();
+                await action();
                 tcs.SetResult(true);
                 } catch (Exception ex) {
                     tcs.SetException(ex);
@@ -1423,9 +1419,7 @@ namespace RalreLia.Views
                 if(!exists)
                 {
                     BluetoothDevice bluetoothDevice = databaseConnection.FindDevice(connectedDevs[x].Name, connectedDevs[x].Uuid.ToString());
-                    Dynamometer temp = new Dynamometer(connectedDevs[x], bluetoothDevice);
-
-                    App.SavedDynos.Add(temp);
+                    App.SavedDynos.Add(new Dynamometer(connectedDevs[x], bluetoothDevice));
                 }
             }
         }
