@@ -49,20 +49,20 @@ namespace RalreLia.Views
                 // Spacing and padding scale with page height and are clamped to 15..40. For
                 // example, a height of 600 gives 20, 300 gives 15 after clamping, and 1500 gives
                 // 40 after clamping.
-                double ViewCellItemHeightDBL = Height / 30;
+                double SpacingDBL = Height / 30;
 
-                if (ViewCellItemHeightDBL < 15)
+                if (SpacingDBL < 15)
                 {
-                    ViewCellItemHeightDBL = 15;
+                    SpacingDBL = 15;
                 }
-                else if (ViewCellItemHeightDBL > 40)
+                else if (SpacingDBL > 40)
                 {
-                    ViewCellItemHeightDBL = 40;
+                    SpacingDBL = 40;
                 }
 
-                ParentStack.Spacing = ViewCellItemHeightDBL;
-                ParentStack.Padding = new Thickness(ViewCellItemHeightDBL, ViewCellItemHeightDBL, ViewCellItemHeightDBL, ViewCellItemHeightDBL);
-                ParentGrid.RowSpacing = ViewCellItemHeightDBL;
+                ParentStack.Spacing = SpacingDBL;
+                ParentStack.Padding = new Thickness(SpacingDBL, SpacingDBL, SpacingDBL, SpacingDBL);
+                ParentGrid.RowSpacing = SpacingDBL;
 
                 // Font size is clamped to 15..30. For example, a height of 800 gives 20, and 600
                 // gives 15.
@@ -85,10 +85,10 @@ namespace RalreLia.Views
                 NewPasswordEntry.FontSize = FontSizeDBL;
                 ConfirmNewPasswordLabel.FontSize = FontSizeDBL;
                 ConfirmNewPasswordEntry.FontSize = FontSizeDBL;
-                ShowPasswordStack.Spacing = ViewCellItemHeightDBL;
+                ShowPasswordStack.Spacing = SpacingDBL;
                 ShowPasswordLabel.FontSize = FontSizeDBL;
                 // The gap between the two buttons is half the row spacing, so 20 spacing gives 10.
-                ButtonGrid.ColumnSpacing = ViewCellItemHeightDBL/ 2;
+                ButtonGrid.ColumnSpacing = SpacingDBL/ 2;
                 OKButton.FontSize = FontSizeDBL;
                 CancelButton.FontSize = FontSizeDBL;
             }

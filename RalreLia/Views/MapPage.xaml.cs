@@ -359,8 +359,7 @@ namespace RalreLia.Views
             
 				// The lookup is awaited off the UI thread, so every control update after it is
 				// marshalled back with BeginInvokeOnMainThread.
-				List<SagTensionRecord> stRecs = await client.DotNetSagTensionRecord.FindRecordsByDistanceAsync(Settings.CompanyNameSettings , App.UUID, pos.Latitude, pos.Longitude, radius);
-				List<SagTensionRecord> recs = stRecs;
+				List<SagTensionRecord> recs = await client.DotNetSagTensionRecord.FindRecordsByDistanceAsync(Settings.CompanyNameSettings , App.UUID, pos.Latitude, pos.Longitude, radius);
             
 				// plot pins
 				foreach (SagTensionRecord record in recs)

@@ -125,14 +125,14 @@ namespace RalreLia.Views
                     UISpacingBase = 15;
                 else if (UISpacingBase > 40)
                     UISpacingBase = 40;
-                double spacingConstant1 = 2;
-                double spacingConstant2 = 1.5;
+                double rowSpacingDivisor = 2;
+                double columnSpacingDivisor = 1.5;
 
                 ParentStack.Padding = new Thickness(UISpacingBase);
-                ParentStack.Spacing = UISpacingBase / spacingConstant1;
+                ParentStack.Spacing = UISpacingBase / rowSpacingDivisor;
 
-                DistrictGrid.ColumnSpacing = UISpacingBase / spacingConstant2;
-                DistrictGrid.RowSpacing = UISpacingBase / spacingConstant1;
+                DistrictGrid.ColumnSpacing = UISpacingBase / columnSpacingDivisor;
+                DistrictGrid.RowSpacing = UISpacingBase / rowSpacingDivisor;
 
                 // The font size is a fortieth of the screen height, clamped to 15–30. For example,
                 // a height of 800 gives 20.
@@ -149,25 +149,25 @@ namespace RalreLia.Views
                 SagConditionLabel.FontSize = UIFontSize;
                 SagConditionPicker.HeightRequest = TargetSpanEntry.Height;
 
-                ConductorGrid.ColumnSpacing = UISpacingBase / spacingConstant2;
+                ConductorGrid.ColumnSpacing = UISpacingBase / columnSpacingDivisor;
                 ConductorGrid.RowSpacing = 0;
                 ConductorLabel.FontSize = UIFontSize;
                 ConductorPicker.HeightRequest = TargetSpanEntry.Height;
 
-                SpansGrid.ColumnSpacing = UISpacingBase / spacingConstant2;
+                SpansGrid.ColumnSpacing = UISpacingBase / columnSpacingDivisor;
                 SpansGrid.RowSpacing = 0;
                 RulingSpanLabel.FontSize = UIFontSize;
                 RulingSpanPicker.HeightRequest = TargetSpanEntry.Height;
                 TargetSpanLabel.FontSize = UIFontSize;
 
-                SearchCaseGrid.ColumnSpacing = UISpacingBase / spacingConstant2;
+                SearchCaseGrid.ColumnSpacing = UISpacingBase / columnSpacingDivisor;
                 SearchCaseGrid.Padding = 25;
                 SearchCaseGrid.RowSpacing = 0;
                 SearchCaseLabel.FontSize = UIFontSize;
                 SearchCasePicker.HeightRequest = TargetSpanEntry.Height;
 
-                ColumnsGrid.ColumnSpacing = UISpacingBase / spacingConstant2;
-                ColumnsGrid.RowSpacing = UISpacingBase / spacingConstant1;
+                ColumnsGrid.ColumnSpacing = UISpacingBase / columnSpacingDivisor;
+                ColumnsGrid.RowSpacing = UISpacingBase / rowSpacingDivisor;
                 TemperatureLabel.FontSize = UIFontSize;
                 TemperaturePicker.HeightRequest = TargetSpanEntry.Height;
                 WindLabel.FontSize = UIFontSize;
@@ -179,8 +179,8 @@ namespace RalreLia.Views
 
                 SearchButton.FontSize = UIFontSize;
 
-                ResultsGrid.ColumnSpacing = UISpacingBase / spacingConstant2;
-                ResultsGrid.RowSpacing = UISpacingBase / spacingConstant1;
+                ResultsGrid.ColumnSpacing = UISpacingBase / columnSpacingDivisor;
+                ResultsGrid.RowSpacing = UISpacingBase / rowSpacingDivisor;
                 RulingSpanTensionLabel.FontSize = UIFontSize;
                 TensionEntry.FontSize = UIFontSize;
                 RulingSpanSagLabel.FontSize = UIFontSize;
@@ -366,8 +366,8 @@ namespace RalreLia.Views
             ResetPicker(RulingSpanPicker);
 
             //Create new list of ruling spans
-            string conductorQuery = "Select Distinct RulingSpan From Sag_Tension Where ConductorReference = " + conductorReference + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And Standard = " + Settings.StandardsCodeSettings + " Order By RulingSpan Asc";
-            var rulingSpans = databaseConnection.ExecuteSqlStatementOnSagTension(conductorQuery);
+            string rulingSpanQuery = "Select Distinct RulingSpan From Sag_Tension Where ConductorReference = " + conductorReference + " And LoadingZone = '" + GetLoadingDistrictZone() + "' And Standard = " + Settings.StandardsCodeSettings + " Order By RulingSpan Asc";
+            var rulingSpans = databaseConnection.ExecuteSqlStatementOnSagTension(rulingSpanQuery);
 
             //Test if any ruling spans found
             if (rulingSpans.Count < 1)
@@ -497,8 +497,8 @@ namespace RalreLia.Views
                 ColumnsGrid.IsVisible = false;
 
                 SagConditionPicker.Items.Clear();
-                foreach (string searchCase in sagConditions)
-                    SagConditionPicker.Items.Add(searchCase);
+                foreach (string sagCondition in sagConditions)
+                    SagConditionPicker.Items.Add(sagCondition);
 
                 // A selection kept from an earlier visit is not overwritten. The saved setting is
                 // used only when nothing is selected.
@@ -703,8 +703,7 @@ namespace RalreLia.Views
                 //Set columns for 32° with ice search case
                 else if (SearchCasePicker.SelectedIndex == 1)
                 {
-                    string temp = "32";
-                    FillPicker(TemperaturePicker, temp);
+                    FillPicker(TemperaturePicker, "32");
                     FillPicker(WindPicker, "0");
                     FillPicker(IcePicker, loadingDistrictsIce[LoadingDistrictPicker.SelectedIndex].ToString());
                     FillPicker(KPicker, "0");
@@ -713,8 +712,7 @@ namespace RalreLia.Views
                 //Set columns for blow out sag
                 else if (SearchCasePicker.SelectedIndex == 2)
                 {
-                    string temp = "60";
-                    FillPicker(TemperaturePicker, temp);
+                    FillPicker(TemperaturePicker, "60");
                     FillPicker(WindPicker, "6");
                     FillPicker(IcePicker, "0");
                     FillPicker(KPicker, "0");
@@ -754,8 +752,7 @@ namespace RalreLia.Views
                 //Set columns for 60° (go-95 only) search case
                 else if (Settings.StandardsCodeSettings == 1 && SearchCasePicker.SelectedIndex == 5)
                 {
-                    string temp = "60";
-                    FillPicker(TemperaturePicker, temp);
+                    FillPicker(TemperaturePicker, "60");
                     FillPicker(WindPicker, "0");
                     FillPicker(IcePicker, "0");
                     FillPicker(KPicker, "0");
@@ -764,8 +761,7 @@ namespace RalreLia.Views
                 //Set columns for sag at loaded district temperature search case
                 else if ((Settings.StandardsCodeSettings == 0 && SearchCasePicker.SelectedIndex == 5) || (Settings.StandardsCodeSettings == 1 && SearchCasePicker.SelectedIndex == 6))
                 {
-                    string temp = loadingDistrictsLoadedTemps[LoadingDistrictPicker.SelectedIndex].ToString();
-                    FillPicker(TemperaturePicker, temp);
+                    FillPicker(TemperaturePicker, loadingDistrictsLoadedTemps[LoadingDistrictPicker.SelectedIndex].ToString());
                     FillPicker(WindPicker, "0");
                     FillPicker(IcePicker, "0");
                     FillPicker(KPicker, "0");

@@ -77,73 +77,73 @@ namespace RalreLia.Views
                 // then scaled by 0.85. For example, a height of 900 gives 30, then 25.5: padding
                 // and spacing of 25.5, row spacing of about 18.2 (/1.4) and column spacing of 8.5
                 // (/3). A height of 300 gives 10, which is clamped to 15 and becomes 12.75.
-                double sw = App.DisplayScreenHeight / 30;
-                if (sw < 15)
+                double spacing = App.DisplayScreenHeight / 30;
+                if (spacing < 15)
                 {
-                    sw = 15;
+                    spacing = 15;
                 }
-                else if (sw > 40)
+                else if (spacing > 40)
                 {
-                    sw = 40;
+                    spacing = 40;
                 }
 
                 double spacingAdjust = 1.4;
                 double columnSpacingAdjust = 3;
 
-                sw *= 0.85;
+                spacing *= 0.85;
 
-                ParentStack.Padding = new Thickness(sw);
-                ParentStack.Spacing = sw;
-                ParentGrid.RowSpacing = sw / spacingAdjust;
-                ParentGrid.ColumnSpacing = sw / columnSpacingAdjust;
+                ParentStack.Padding = new Thickness(spacing);
+                ParentStack.Spacing = spacing;
+                ParentGrid.RowSpacing = spacing / spacingAdjust;
+                ParentGrid.ColumnSpacing = spacing / columnSpacingAdjust;
 
                 // The font size is one fortieth of the height, clamped to 15..30 and not scaled
                 // further. A height of 900 gives 22.5, and 1400 gives 35, which is capped at 30.
-                double largerLabelSw = App.DisplayScreenHeight / 40;
-                if (largerLabelSw < 15)
+                double labelFontSize = App.DisplayScreenHeight / 40;
+                if (labelFontSize < 15)
                 {
-                    largerLabelSw = 15;
+                    labelFontSize = 15;
                 }
-                else if (largerLabelSw > 30)
+                else if (labelFontSize > 30)
                 {
-                    largerLabelSw = 30;
+                    labelFontSize = 30;
                 }
 
-                this.DateRangeLabel.FontSize = largerLabelSw;
+                this.DateRangeLabel.FontSize = labelFontSize;
 
                 // This requests a near-zero width, for example 1080 × 0.0001 ≈ 0.1, so the grid
                 // column sets the picker width rather than the picker itself.
                 this.StartDatePicker.WidthRequest = App.DisplayScreenWidth * 0.0001;
                 this.EndDatePicker.WidthRequest = App.DisplayScreenWidth * 0.0001;
 
-                this.LatitudeLabel.FontSize = largerLabelSw;
-                this.LatitudeEntry.FontSize = largerLabelSw;
+                this.LatitudeLabel.FontSize = labelFontSize;
+                this.LatitudeEntry.FontSize = labelFontSize;
 
                 // The pickers copy the latitude entry's current rendered height so the rows line
                 // up. That height is read at the time of the resize, not tracked afterwards.
                 this.StartDatePicker.HeightRequest = this.LatitudeEntry.Height;
                 this.EndDatePicker.HeightRequest = this.LatitudeEntry.Height;
 
-                this.LocationLabel.FontSize = largerLabelSw;
-                this.LongitudeLabel.FontSize = largerLabelSw;
-                this.LongitudeEntry.FontSize = largerLabelSw;
-                this.RadiusLabel.FontSize = largerLabelSw;
-                this.RadiusEntry.FontSize = largerLabelSw;
+                this.LocationLabel.FontSize = labelFontSize;
+                this.LongitudeLabel.FontSize = labelFontSize;
+                this.LongitudeEntry.FontSize = labelFontSize;
+                this.RadiusLabel.FontSize = labelFontSize;
+                this.RadiusEntry.FontSize = labelFontSize;
 
-                this.UserEmailLabel.FontSize = largerLabelSw;
-                this.UserEmailEntry.FontSize = largerLabelSw;
+                this.UserEmailLabel.FontSize = labelFontSize;
+                this.UserEmailEntry.FontSize = labelFontSize;
 
-                this.ToleranceLabel.FontSize = largerLabelSw;
+                this.ToleranceLabel.FontSize = labelFontSize;
 
-                this.NotesLabel.FontSize = largerLabelSw;
-                this.NotesEntry.FontSize = largerLabelSw;
+                this.NotesLabel.FontSize = labelFontSize;
+                this.NotesEntry.FontSize = labelFontSize;
 
-                this.QueryButton.FontSize = largerLabelSw;
+                this.QueryButton.FontSize = labelFontSize;
                 // Button widths scale with the font, for example font 22.5 gives a width of 90.
-                this.QueryButton.WidthRequest = largerLabelSw * 4;
+                this.QueryButton.WidthRequest = labelFontSize * 4;
 
-				this.EmailButton.FontSize = largerLabelSw;
-				this.EmailButton.WidthRequest = largerLabelSw * 4;
+				this.EmailButton.FontSize = labelFontSize;
+				this.EmailButton.WidthRequest = labelFontSize * 4;
 
             }
             catch (Exception ex)

@@ -133,21 +133,21 @@ namespace RalreLia.Views
                          {
                              // The entry holds a 1-based record number, so subtracting 1 gives the
                              // list index. For example, "3" becomes index 2.
-                             int currentRecordNumber = Convert.ToInt16(CurrentRecordNumberEntry.Text) - 1;
+                             int currentRecordIndex = Convert.ToInt16(CurrentRecordNumberEntry.Text) - 1;
                              // The record is removed from the in-memory list and the shortened
                              // list is saved, then reloaded from storage. The reload keeps the
                              // page in step with what was persisted.
-                             records.RemoveAt(currentRecordNumber);
+                             records.RemoveAt(currentRecordIndex);
                              SagTensionRecord.SaveSagTensionList(records);
                              records = SagTensionRecord.GetSagTenRecordList(databaseConnection).ToList<SagTensionRecord>();
                              // After a delete, the same index now holds the next record. If the
                              // last record was deleted, the previous one is shown instead, and the
                              // display is cleared when none remain.
-                             if (currentRecordNumber < records.Count)
-                                 DisplayRecord(currentRecordNumber);
-                             else if (currentRecordNumber - 1 > 0)
+                             if (currentRecordIndex < records.Count)
+                                 DisplayRecord(currentRecordIndex);
+                             else if (currentRecordIndex - 1 > 0)
                              {
-                                 DisplayRecord(currentRecordNumber - 1);
+                                 DisplayRecord(currentRecordIndex - 1);
                              }
                              else if (records.Count > 0)
                              {
@@ -339,8 +339,7 @@ namespace RalreLia.Views
                 .Subject("RalreLia Records")
                 .WithAttachment(txtattach, "Text File")
                 .WithAttachment(jsonattach, "JSON File");
-                var body = subject;
-                email.Body(body);
+                email.Body(subject);
                 var emailMessenger = CrossMessaging.Current.EmailMessenger;
                 var emailMessage = email.Build();
                 if (emailMessenger.CanSendEmail)
@@ -428,8 +427,8 @@ namespace RalreLia.Views
                 // other value is shown exactly as stored.
                 if (records[index].InstalledValue.Contains("\'"))
                 {
-                    double sagInInches = CalculatePage.ConvertSagStringToFeet(records[index].InstalledValue);
-                    InstalledValueLabel.Text = CalculatePage.DisplaySagResult(sagInInches);
+                    double sagInFeet = CalculatePage.ConvertSagStringToFeet(records[index].InstalledValue);
+                    InstalledValueLabel.Text = CalculatePage.DisplaySagResult(sagInFeet);
                 }
                 else
                 {
@@ -540,17 +539,17 @@ namespace RalreLia.Views
                     Settings.LastTargetSpanSettings = selectedRecord.TargetSpan.ToString();
                 Settings.LastTemperatureSettings = selectedRecord.DesignTemp.ToString();
                 Settings.LastWorkPointSettings = selectedRecord.WorkPoint;
-                int currentRecordNumber = Convert.ToInt16(CurrentRecordNumberEntry.Text) - 1;
+                int currentRecordIndex = Convert.ToInt16(CurrentRecordNumberEntry.Text) - 1;
                 // Redo removes the selected record before moving to the calculation page, so the
                 // reading is replaced rather than duplicated when it is taken again.
-                records.RemoveAt(currentRecordNumber);
+                records.RemoveAt(currentRecordIndex);
                 SagTensionRecord.SaveSagTensionList(records);
                 records = SagTensionRecord.GetSagTenRecordList(databaseConnection).ToList<SagTensionRecord>();
-                if (currentRecordNumber < records.Count)
-                    DisplayRecord(currentRecordNumber);
-                else if (currentRecordNumber - 1 > 0)
+                if (currentRecordIndex < records.Count)
+                    DisplayRecord(currentRecordIndex);
+                else if (currentRecordIndex - 1 > 0)
                 {
-                    DisplayRecord(currentRecordNumber - 1);
+                    DisplayRecord(currentRecordIndex - 1);
                 }
                 else if (records.Count > 0)
                 {
@@ -584,9 +583,9 @@ namespace RalreLia.Views
             {
                 // A non-numeric entry does nothing. A record with no latitude is skipped because
                 // there is no position to open.
-                if (!int.TryParse(CurrentRecordNumberEntry.Text, out int index))
+                if (!int.TryParse(CurrentRecordNumberEntry.Text, out int recordNumber))
                     return;
-                var selectedRecord = records[index - 1];
+                var selectedRecord = records[recordNumber - 1];
                 if (double.IsNaN(selectedRecord.Latitude))
                     return;
 
@@ -628,7 +627,7 @@ namespace RalreLia.Views
             {
                 // The namespace is applied to every element, so the document is read as KML 2.2.
                 XNamespace kmlns = "http://www.opengis.net/kml/2.2";
-                XDocument kmlls2 = new XDocument(
+                XDocument kmlDocument = new XDocument(
                     new XDeclaration("1.0", "utf-8", ""),
                     new XElement(kmlns + "kml",
                         new XElement(kmlns + "Document",
@@ -685,15 +684,15 @@ namespace RalreLia.Views
                                                    new XElement(kmlns + "Data", new XAttribute("name", "Installed Tension"),
                                                        new XElement(kmlns + "value", Math.Round(x.InstalledTension))),
                                                    new XElement(kmlns + "Data", new XAttribute("name", "Target Sag"),
-                                                       new XElement(kmlns + "value", CalculatePage.ConvertInchesAutoThreshold(x.TargetSag * 12, 15))),
+                                                       new XElement(kmlns + "value", CalculatePage.ConvertInchesAutoThreshold(x.TargetSag * CalculatePage.FromFeetToInchesFactor, 15))),
                                                    new XElement(kmlns + "Data", new XAttribute("name", "Installed Sag"),
-                                                       new XElement(kmlns + "value", CalculatePage.ConvertInchesAutoThreshold(x.InstalledSag * 12, 15)))
+                                                       new XElement(kmlns + "value", CalculatePage.ConvertInchesAutoThreshold(x.InstalledSag * CalculatePage.FromFeetToInchesFactor, 15)))
                                                ), 
                                                new XElement(kmlns + "Point",
                                                    new XElement(kmlns + "coordinates", x.Longitude.ToString(CultureInfo.InvariantCulture) + "," + x.Latitude.ToString(CultureInfo.InvariantCulture)))))))));
                 // A declaration is prefixed by hand because XDocument.ToString omits the
                 // XDeclaration.
-                return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + Environment.NewLine + kmlls2.ToString();
+                return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + Environment.NewLine + kmlDocument.ToString();
             }
             catch (Exception ex)
             {

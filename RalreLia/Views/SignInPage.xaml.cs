@@ -58,20 +58,20 @@ namespace RalreLia.Views
                 }
                 // One thirtieth of the height, kept between 15 and 40; a height of 900 gives 30,
                 // and 300 gives 10, which is raised to 15.
-                double minimumSize = this.Height / 30;
-                if (minimumSize < 15)
+                double paddingSize = this.Height / 30;
+                if (paddingSize < 15)
                 {
-                    minimumSize = 15;
+                    paddingSize = 15;
                 }
-                else if (minimumSize > 40)
+                else if (paddingSize > 40)
                 {
-                    minimumSize = 40;
+                    paddingSize = 40;
                 }
                 // The top padding is twice the side padding.
-                this.ParentContentView.Padding = new Thickness(minimumSize, minimumSize * 2, minimumSize, minimumSize);
-                this.ParentStack.Spacing = minimumSize;
-                this.ParentStack.Padding = new Thickness(minimumSize);
-                this.ParentGrid.RowSpacing = minimumSize;
+                this.ParentContentView.Padding = new Thickness(paddingSize, paddingSize * 2, paddingSize, paddingSize);
+                this.ParentStack.Spacing = paddingSize;
+                this.ParentStack.Padding = new Thickness(paddingSize);
+                this.ParentGrid.RowSpacing = paddingSize;
                 // One fortieth of the height, kept between 15 and 30; a height of 800 gives 20.
                 double baseFontSize = this.Height / 40;
                 if (baseFontSize < 15)
@@ -87,9 +87,9 @@ namespace RalreLia.Views
                 EmailEntry.FontSize = baseFontSize;
                 PasswordLabel.FontSize = baseFontSize;
                 PasswordEntry.FontSize = baseFontSize;
-                ShowPasswordStack.Spacing = minimumSize;
+                ShowPasswordStack.Spacing = paddingSize;
                 ShowPasswordLabel.FontSize = baseFontSize;
-                ButtonGrid.RowSpacing = minimumSize;
+                ButtonGrid.RowSpacing = paddingSize;
                 SignInButton.FontSize = baseFontSize;
                 ForgotPasswordButton.FontSize = baseFontSize;
                 NewUserButton.FontSize = baseFontSize;
