@@ -110,7 +110,10 @@ namespace RalreLia.Tests
             var state = InRange(Dyno(1, 0), Dyno(2, 0), Dyno(3, 0), Dyno(4, 0, capacity: "5000", calibrationDate: "02/28/2028"), Dyno(5, 0, maker: "Dillon"));
             using var phone = new Phone(backend, Behind.SignedIn(backend, phoneState: state));
             for (int connected = 0; connected < 4; connected++)
-                Assert.Equal(connected + 1, Regex.Matches(ConnectLast(phone, 5), "ConnectedLabel=\"Connected\"").Count);
+            {
+                Until(phone, ConnectLast(phone, 5), s => Regex.Matches(s, "ConnectedLabel=\"Connected\"").Count > connected);
+                Assert.Equal(connected + 1, Regex.Matches(phone.Screen, "ConnectedLabel=\"Connected\"").Count);
+            }
             var screen = ConnectLast(phone, 5);
             Assert.Contains("alert: Maximum Devices Reached: The maximum number of devices that can be connected to has been reached.", screen);
             screen = phone.Do("OK");
@@ -148,18 +151,19 @@ namespace RalreLia.Tests
 
         // After a calculation each connected device's live tension shows in its entry and
         // follows the force; over target plus tolerance the entry is red; the speaker button turns
-        // the guidance on and mutes it.
+        // the guidance on and mutes it. The second device starts more than half the target away,
+        // where it sounds nothing, so the sound on unmute is the first one's buzzer alone.
         [Fact]
         public void LiveTensionShowsFollowsForceTurnsRedAndSpeakerMutes()
         {
             using var backend = new Backend();
-            using var phone = new Phone(backend, Behind.SignedIn(backend, phoneState: InRange(Dyno(1, 1500), Dyno(2, 700))));
+            using var phone = new Phone(backend, Behind.SignedIn(backend, phoneState: InRange(Dyno(1, 1500), Dyno(2, 300))));
             EnterCase(phone);
             ConnectLast(phone, 2);
             ConnectLast(phone, 2);
             // Laird-0000002, connected first, takes the first entry.
             phone.Do("menu Sag & Tension");
-            var screen = Until(phone, phone.Do("tap CalculateButton"), s => s.Contains(Entry(1, "700 lbs")) && s.Contains(Entry(2, "1500 lbs", red: true)));
+            var screen = Until(phone, phone.Do("tap CalculateButton"), s => s.Contains(Entry(1, "300 lbs")) && s.Contains(Entry(2, "1500 lbs", red: true)));
             Assert.Contains("Entry TargetTensionResult \"745 lbs\"", screen);
             Assert.Contains("sound: overload-buzzer.wav", phone.Do("tap SpeakerButton"));
             SetForce(phone, 1, 730);
